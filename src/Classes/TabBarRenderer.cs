@@ -1,0 +1,14 @@
+using Xamarin.Forms;
+
+namespace ElneVik.Classes
+{
+  public  class TabBarRenderer : TabbedPage
+    {
+        /// <summary>
+        /// Holds no code of its own; it is only a distinct TabbedPage type.
+        /// </summary>
+        public TabBarRenderer()
+        {
+        }
+    }
+}

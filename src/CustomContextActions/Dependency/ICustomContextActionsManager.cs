@@ -1,0 +1,15 @@
+using Xamarin.Forms;
+
+namespace CustomContextActions.Dependency
+{
+    public interface ICustomContextActionsManager
+    {
+        void RestoreContextActionsViews();
+        /// <summary>
+        /// Both setters default isForDestructive to false when callers omit it.
+        /// </summary>
+        void SetCustomBackgroundColor(Color color, bool isForDestructive = false);
+        void SetCustomView(View color, bool isForDestructive = false);
+    }
+
+}
