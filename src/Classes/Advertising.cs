@@ -4,7 +4,6 @@ using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
 using ElneVik.Entities;
-using Plugin.LocalNotifications;
 using Xamarin.Forms;
 
 namespace ElneVik.Classes

@@ -1,5 +1,4 @@
 using ElneVik.Classes;
-using Toasts.Forms.Plugin.Abstractions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using System;

@@ -270,7 +270,7 @@ namespace ElneVik.Classes
         }
 
         //Insert when there is  new data. If exists, the data will be updated
-        public Feed InsertUpdateData(Feed data, bool UpdateValues)
+        public Feed InsertUpdateData<T>(T data, bool UpdateValues) where T : Feed
         {
             try
             {

@@ -1,6 +1,6 @@
 using System;
 using System.ComponentModel;
-using ElneVik.DDBB;
+using static ElneVik.Classes.DDBB;
 
 namespace ElneVik.Classes
 {

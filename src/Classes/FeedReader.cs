@@ -1,5 +1,5 @@
-using ElneVik.DataSources;
-using DDBB;
+using static ElneVik.Classes.DataSources;
+using static ElneVik.Classes.DDBB;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-using DDBB;
+using static ElneVik.Classes.DDBB;
 using ElneVik.Classes;
 using System;
 using System.Collections.Generic;

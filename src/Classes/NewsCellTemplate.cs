@@ -77,12 +77,12 @@ namespace ElneVik.Classes
                 AddPublicationDateLabel(gridIconsContainer);
 
                 // Row 2 is the fixed 18 high bottom row of the text block.
-                gridCardContent.Children.Add(item: gridIconsContainer, column: 0, row: 2);
+                gridCardContent.Children.Add(gridIconsContainer, 0, 2);
 
                 // Both overlays share cell 0,0 with the image. Children added later draw on top,
                 // so this order keeps the text above the badges and both above the image.
-                gridImage.Children.Add(item: gridIcons, column: 0, row: 0);
-                gridImage.Children.Add(item: gridCardContent, column: 0, row: 0);
+                gridImage.Children.Add(gridIcons, 0, 0);
+                gridImage.Children.Add(gridCardContent, 0, 0);
                 gridContent.Children.Add(gridImage);
 
                 var nativeCell = new NativeCell()
@@ -126,7 +126,7 @@ namespace ElneVik.Classes
             dataTriggerRead.Setters.Add(new Setter { Property = Label.TextColorProperty, Value = Color.FromHex("666666") });
             labelCreated.Triggers.Add(dataTriggerRead);
 
-            gridIcons.Children.Add(item: labelCreated, column: 3, row: 0);
+            gridIcons.Children.Add(labelCreated, 3, 0);
         }
 
         /// <summary>
@@ -151,7 +151,7 @@ namespace ElneVik.Classes
             dataTriggerRead.Setters.Add(new Setter { Property = Image.SourceProperty, Value = "ic_access_time_grey_48dp.png" });
             imagePublishingDate.Triggers.Add(dataTriggerRead);
 
-            gridIcons.Children.Add(item: imagePublishingDate, column: 2, row: 0);
+            gridIcons.Children.Add(imagePublishingDate, 2, 0);
         }
 
         static void AddLabelSource(Grid gridIcons)
@@ -173,7 +173,7 @@ namespace ElneVik.Classes
             dataTriggerRead.Setters.Add(new Setter { Property = Label.TextColorProperty, Value = Color.FromHex("666666") });
             labelSource.Triggers.Add(dataTriggerRead);
 
-            gridIcons.Children.Add(item: labelSource, column: 1, row: 0);
+            gridIcons.Children.Add(labelSource, 1, 0);
         }
 
         static void AddFeedIcon(Grid gridIcons)
@@ -193,7 +193,7 @@ namespace ElneVik.Classes
             dataTriggerRead.Setters.Add(new Setter { Property = Image.SourceProperty, Value = "ic_rss_feed_grey_48dp.png" });
             imageBell.Triggers.Add(dataTriggerRead);
 
-            gridIcons.Children.Add(item: imageBell, column: 0, row: 0);
+            gridIcons.Children.Add(imageBell, 0, 0);
         }
 
         /// <summary>
@@ -236,7 +236,7 @@ namespace ElneVik.Classes
 
             labelTitle.Triggers.Add(dataTriggerRead);
 
-            gridCardContent.Children.Add(item: labelTitle, column: 0, row: 1);
+            gridCardContent.Children.Add(labelTitle, 0, 1);
         }
 
         /// <summary>
@@ -260,7 +260,7 @@ namespace ElneVik.Classes
             dataTriggerFavorite.Setters.Add(new Setter { Property = Image.IsVisibleProperty, Value = false });
             imageFavorite.Triggers.Add(dataTriggerFavorite);
 
-            associatedGrid.Children.Add(item: imageFavorite, column: 2, row: 0);
+            associatedGrid.Children.Add(imageFavorite, 2, 0);
         }
 
         /// <summary>
@@ -297,7 +297,7 @@ namespace ElneVik.Classes
 
             chip.SetBinding(VisualElement.IsVisibleProperty, "IsNew");
 
-            associatedGrid.Children.Add(item: chip, column: 0, row: 0);
+            associatedGrid.Children.Add(chip, 0, 0);
         }
 
         /// <summary>

@@ -67,4 +67,15 @@ namespace ElneVik.Classes
             return TranslateExtension.GetStringForCurrentLanguage(value.ToString());
         }
     }
+
+    public static class TranslateStringExtensions
+    {
+        /// <summary>
+        /// Lets a key be translated in place, e.g. "ready".GetStringForCurrentLanguage().
+        /// </summary>
+        public static string GetStringForCurrentLanguage(this string text)
+        {
+            return TranslateExtension.GetStringForCurrentLanguage(text);
+        }
+    }
 }

@@ -1,4 +1,3 @@
-using LeoJHarris.FormsPlugin.Droid;
 using System;
 using Android.App;
 using Android.OS;
@@ -12,7 +11,6 @@ using FFImageLoading.Helpers;
 using Android.Content;
 using Plugin.VersionTracking;
 using ElneVik.Templates;
-using Plugin.Messaging;
 using Xamarin.Forms;
 
 namespace ElneVik.Droid

@@ -488,6 +488,8 @@ namespace ElneVik.Droid {
 			public const int splash_screen = 2131165670;
 			public const int tooltip_frame_dark = 2131165671;
 			public const int tooltip_frame_light = 2131165672;
+			// aapt resource value: 0x7f0701e9
+			public const int icon = 2131165673;
 
 			static Drawable() {
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();

@@ -231,10 +231,6 @@ namespace ElneVik.Templates {
                     break;
                 case Device.WPF:
                     break;
-                case Device.WinPhone:
-                    break;
-                case Device.Windows:
-                    break;
                 default:
                     break;
             }

@@ -7,7 +7,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using FFImageLoading;
 using FFImageLoading.Forms;
-using FrazzApps.Xamarin.AppRater;
 using ElneVik.Classes;
 using Syncfusion.Buttons.XForms;
 using Syncfusion.ListView.XForms;

@@ -1,7 +1,6 @@
 namespace ElneVik.Templates
 {
     using System;
-    using LeoJHarris.FormsPlugin.Abstractions;
     using Plugin.VersionTracking;
     using Xamarin.Forms;
     using Xamarin.Forms.Xaml;

@@ -2,6 +2,7 @@ using Android.Views;
 using Android.Webkit;
 using Xamarin.Forms.Platform.Android;
 using ElneVik.Classes;
+using ElneVik.Droid.CustomRenderers;
 
 [assembly: Xamarin.Forms.ExportRenderer(typeof(FullScreenEnabledWebView), typeof(FullScreenEnabledWebViewRenderer))]
 namespace ElneVik.Droid.CustomRenderers

@@ -1,0 +1,88 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using ElneVik.Classes;
+using Xamarin.Forms;
+using Xunit;
+
+namespace ElneVik.Tests
+{
+    public class RuleTests
+    {
+        public RuleTests() => AppFixture.Start();
+
+        [Fact]
+        public void CategoryPreferencesRoundTripAndRefuseUnknownNames()
+        {
+            Application.Current.Properties.Remove("CategoriesSelected");
+            Install.SetCategoriesPreferenceValue(Categories.CategoryTypes.Jumping, true);
+            Install.SetCategoriesPreferenceValue(Categories.CategoryTypes.Auctions, true);
+            Install.SetCategoriesPreferenceValue(Categories.CategoryTypes.Jumping, false);
+            Install.SetCategoriesPreferenceValue(Categories.CategoryTypes.Dressage, true);
+
+            Assert.Equal(new[] { Categories.CategoryTypes.Auctions, Categories.CategoryTypes.Dressage }, Install.GetCategoriesInPreferences());
+            Assert.False(Install.GetCategoryPreferenceValue(Categories.CategoryTypes.Jumping));
+
+            Application.Current.Properties["CategoriesSelected"] = "Jumping;Polo";
+            Assert.ThrowsAny<ArgumentException>(() => Install.GetCategoriesInPreferences());
+            Application.Current.Properties.Remove("CategoriesSelected");
+        }
+
+        [Fact]
+        public void LanguagePreferencesDropEmptyEntries()
+        {
+            Application.Current.Properties["LanguagesSelected"] = ";en;;es;";
+            Assert.Equal(new[] { "en", "es" }, Languages.GetLanguagesInPreferences());
+            Assert.True(Languages.GetLanguagePreferenceValue("es"));
+
+            Languages.SetLanguagePreferenceValue("en", false);
+            Assert.Equal(new[] { "es" }, Languages.GetLanguagesInPreferences());
+            Application.Current.Properties.Remove("LanguagesSelected");
+        }
+
+        [Fact]
+        public void TranslationFallsBackToEnglishThenToTheKey()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                Constants.Translate.Translations["de"] = new Dictionary<string, string> { { "ready", "Los!" } };
+                Assert.Equal("Los!", TranslateExtension.GetStringForCurrentLanguage("ready"));
+                Assert.Equal("Jumping", "Jumping".GetStringForCurrentLanguage());
+                Assert.Equal("Auctions & Breeding", TranslateExtension.GetStringForCurrentLanguage("Auctions"));
+                Assert.Equal("no_such_key", TranslateExtension.GetStringForCurrentLanguage("no_such_key"));
+            }
+            finally
+            {
+                Constants.Translate.Translations.Remove("de");
+                CultureInfo.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
+        public void LiveFeedListsCurrentThenUpcomingThenPastEvents()
+        {
+            Live Event(string id, double startDays, int endDays) => new Live
+            {
+                Id = id,
+                Title = id,
+                Link = "https://live.example/" + id,
+                PublicationDate = DateTime.Today.AddDays(startDays),
+                EndDate = DateTime.Today.AddDays(endDays)
+            };
+            DDBB.RenriNoDDBB.CreateDDBB();
+            DDBB.RenriNoDDBB.InsertUpdateAll(new List<Live>
+            {
+                Event("past", -10, -5), Event("upcoming-late", 1.75, 2), Event("current-early", -3, 2),
+                Event("upcoming-soon", 1.25, 3), Event("next-week", 7, 8), Event("current-late", -1, 1), Event("long-over", -40, -20)
+            }).Wait();
+
+            var reader = new FeedReader(FeedReader.FeedReaderType.Live);
+            reader.GetFeedsFromDDBB().Wait();
+
+            Assert.Equal(new[] { "current-late", "current-early", "upcoming-late", "upcoming-soon", "past" }, reader.Select(x => x.Id));
+        }
+    }
+}
