@@ -318,6 +318,13 @@ namespace Xamarin.Forms
     [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
     public sealed class ExportRendererAttribute : HandlerAttribute
     {
-        public ExportRendererAttribute(Type handler, Type target) : base(handler, target) { }
+        public ExportRendererAttribute(Type handler, Type target) : base(handler, target)
+        {
+            Handler = handler;
+            Target = target;
+        }
+
+        public Type Handler { get; }
+        public Type Target { get; }
     }
 }
