@@ -20,7 +20,7 @@ namespace Device
         /// <summary>Attaches renderers to the views that have none; true when any was attached.</summary>
         public static bool Attach(IEnumerable<View> views, Android.Content.Context context, Assembly app)
         {
-            exported = exported ?? app.GetCustomAttributes<ExportRendererAttribute>().ToDictionary(x => x.Target, x => x.Handler);
+            exported = exported ?? app.GetCustomAttributes<ExportRendererAttribute>().ToDictionary(x => x.Element, x => x.Renderer);
             bool any = false;
             foreach (var view in views.Where(v => (v is Switch || v is WebView) && Of(v) == null))
             {

@@ -318,13 +318,14 @@ namespace Xamarin.Forms
     [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
     public sealed class ExportRendererAttribute : HandlerAttribute
     {
-        public ExportRendererAttribute(Type handler, Type target) : base(handler, target)
+        /// <summary>As in Xamarin.Forms: the element type first, then its renderer.</summary>
+        public ExportRendererAttribute(Type element, Type renderer) : base(element, renderer)
         {
-            Handler = handler;
-            Target = target;
+            Element = element;
+            Renderer = renderer;
         }
 
-        public Type Handler { get; }
-        public Type Target { get; }
+        public Type Element { get; }
+        public Type Renderer { get; }
     }
 }

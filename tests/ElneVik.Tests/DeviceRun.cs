@@ -1,0 +1,75 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+
+namespace ElneVik.Tests
+{
+    /// <summary>
+    /// Starts the app on the device stand-in (built beside the tests) with a command script and
+    /// returns its screen output.
+    /// </summary>
+    public static class DeviceRun
+    {
+        static string RepositoryRoot
+        {
+            get
+            {
+                var dir = new DirectoryInfo(AppContext.BaseDirectory);
+                while (!File.Exists(Path.Combine(dir.FullName, "ElneVik.slnx")))
+                    dir = dir.Parent;
+                return dir.FullName;
+            }
+        }
+
+        public static string Device => Path.Combine(RepositoryRoot, "stubs", "Device", "bin", Configuration, "net10.0", "Device.dll");
+        public static string Services => Path.Combine(RepositoryRoot, "stubs", "Services", "bin", Configuration, "net10.0", "Services.dll");
+        static string Configuration => new DirectoryInfo(AppContext.BaseDirectory.TrimEnd('/')).Parent.Name;
+
+        public static string NewHome()
+        {
+            string home = Path.Combine(Path.GetTempPath(), "elnevik-device-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(home);
+            return home;
+        }
+
+        public static string Run(string home, string script, IDictionary<string, string> environment = null)
+        {
+            var start = new ProcessStartInfo("dotnet", "\"" + Device + "\"")
+            {
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+                UseShellExecute = false
+            };
+            start.Environment["HOME"] = home;
+            start.Environment["SERVICES_BASE_URL"] = "http://127.0.0.1:9";
+            foreach (var pair in environment ?? new Dictionary<string, string>())
+                start.Environment[pair.Key] = pair.Value;
+            using (var process = Process.Start(start))
+            {
+                var errors = new System.Text.StringBuilder();
+                process.ErrorDataReceived += (s, e) => errors.AppendLine(e.Data);
+                process.BeginErrorReadLine();
+                process.StandardInput.Write(script.Replace("\r", "") + "\nquit\n");
+                process.StandardInput.Close();
+                string output = process.StandardOutput.ReadToEnd();
+                if (!process.WaitForExit(120000))
+                    process.Kill();
+                return output + errors;
+            }
+        }
+
+        /// <summary>The screen printed after the given command (the text between its echo and the next one).</summary>
+        public static string After(string output, string command)
+        {
+            int start = output.LastIndexOf("> " + command + "\n", StringComparison.Ordinal);
+            if (start < 0)
+                return "";
+            int end = output.IndexOf("\n> ", start + 2, StringComparison.Ordinal);
+            return end < 0 ? output.Substring(start) : output.Substring(start, end - start);
+        }
+
+        public const string FirstRunWizard = "answer OK\ntap Continue\ntap Let's go!\ntap Next!\ntap Jumping\ntap Enjoy Renrino!";
+    }
+}
