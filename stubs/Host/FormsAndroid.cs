@@ -253,6 +253,18 @@ namespace Xamarin.Forms.Platform.Android
         }
     }
 
+    /// <summary>The app's own storage (Forms keeps its image cache there), in the Personal folder.</summary>
+    class AppStorage : IIsolatedStorageFile
+    {
+        static string Full(string path) => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), ".forms", path);
+        public Task CreateDirectoryAsync(string path) => Task.FromResult(Directory.CreateDirectory(Full(path)));
+        public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(Full(path)));
+        public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(Full(path)));
+        public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult(new DateTimeOffset(File.GetLastWriteTimeUtc(Full(path))));
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => OpenFileAsync(path, mode, access, FileShare.Read);
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) => Task.FromResult<Stream>(new FileStream(Full(path), mode, access, share));
+    }
+
     class AndroidPlatformServices : IPlatformServices
     {
         readonly SynchronizationContext mainContext;
@@ -295,7 +307,7 @@ namespace Xamarin.Forms.Platform.Android
         public Color GetNamedColor(string name) => Color.Default;
         public async Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) =>
             await new HttpClient().GetStreamAsync(uri, cancellationToken).ConfigureAwait(false);
-        public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException();
+        public IIsolatedStorageFile GetUserStoreForApplication() => new AppStorage();
         public void OpenUriAction(Uri uri) => DeviceShows.OpenUri(uri.ToString());
 
         public void StartTimer(TimeSpan interval, Func<bool> callback)
