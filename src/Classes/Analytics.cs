@@ -214,8 +214,23 @@ namespace ElneVik.Classes
             CreateAnalyticsLog(eventName, dictProperties);
         }
 
+        /// <summary>
+        /// Reports the user's preferences: the app language and the followed categories.
+        /// </summary>
         public static void SaveAnalyticsUserProperties()
         {
+            try
+            {
+                Dictionary<string, string> dictProperties = new Dictionary<string, string>();
+                dictProperties.Add(Constants.Analytics.RenriNoLanguageProperty, Languages.GetAppLanguagesInPreferences());
+                dictProperties.Add(Constants.Analytics.Categories, string.Join(",", Install.GetCategoriesInPreferences()));
+
+                CreateAnalyticsLog("user_properties", dictProperties);
+            }
+            catch (Exception ex)
+            {
+                Logging.WriteExceptionLogging(ex);
+            }
         }
 
         /// <summary>

@@ -53,7 +53,11 @@ namespace ElneVik.Templates {
 
         void Radio_StateChanged(object sender, Syncfusion.XForms.Buttons.StateChangedEventArgs e)
         {
-            
+            // The radio that becomes checked sets the app's language.
+            if (e.IsChecked == true)
+            {
+                Languages.SetAppLanguagePreferenceValue(((CustomRadioButton)sender).AssociatedLanguage.Id);
+            }
         }
 
         public delegate void OnPageClose(EventArgs e);
