@@ -60,10 +60,19 @@ namespace ElneVik.Tests
             }
         }
 
-        /// <summary>The screen printed after the given command (the text between its echo and the next one).</summary>
-        public static string After(string output, string command)
+        /// <summary>
+        /// The screen printed after the given command (the text between its echo and the next one):
+        /// its last run, or the given one counted from 1.
+        /// </summary>
+        public static string After(string output, string command, int occurrence = -1)
         {
-            int start = output.LastIndexOf("> " + command + "\n", StringComparison.Ordinal);
+            string echo = "> " + command + "\n";
+            int start = -1;
+            if (occurrence < 0)
+                start = output.LastIndexOf(echo, StringComparison.Ordinal);
+            else
+                for (int i = 0; i < occurrence; i++)
+                    start = output.IndexOf(echo, start + 1, StringComparison.Ordinal);
             if (start < 0)
                 return "";
             int end = output.IndexOf("\n> ", start + 2, StringComparison.Ordinal);
