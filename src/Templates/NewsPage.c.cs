@@ -956,7 +956,10 @@ namespace ElneVik.Templates
                             var enumerableList = enumerable.ToList();
                             AdvertisingModal adModal = enumerableList[index];
 
-                            InitPopup();
+                            // A new popup replaces the field only while none is open, so the
+                            // one on screen can still be dismissed.
+                            if (!PopupAlreadyOpen)
+                                InitPopup();
                             ShowPopup(adModal.Link);
                         }
                     }
