@@ -308,7 +308,7 @@ namespace Xamarin.Forms.Platform.Android
         public async Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) =>
             await new HttpClient().GetStreamAsync(uri, cancellationToken).ConfigureAwait(false);
         public IIsolatedStorageFile GetUserStoreForApplication() => new AppStorage();
-        public void OpenUriAction(Uri uri) => DeviceShows.OpenUri(uri.ToString());
+        public void OpenUriAction(Uri uri) => DeviceShows.OpenUri(uri.OriginalString);
 
         public void StartTimer(TimeSpan interval, Func<bool> callback)
         {

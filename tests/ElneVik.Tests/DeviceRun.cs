@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Text;
 
 namespace ElneVik.Tests
 {
@@ -33,7 +34,11 @@ namespace ElneVik.Tests
             return home;
         }
 
-        public static string Run(string home, string script, IDictionary<string, string> environment = null)
+        /// <summary>
+        /// Runs the script; where a line "--" stands, waits until the device has shown the screen
+        /// after the commands before it, then calls between.
+        /// </summary>
+        public static string Run(string home, string script, IDictionary<string, string> environment = null, Action between = null)
         {
             var start = new ProcessStartInfo("dotnet", "\"" + Device + "\"")
             {
@@ -48,15 +53,37 @@ namespace ElneVik.Tests
                 start.Environment[pair.Key] = pair.Value;
             using (var process = Process.Start(start))
             {
-                var errors = new System.Text.StringBuilder();
+                var errors = new StringBuilder();
                 process.ErrorDataReceived += (s, e) => errors.AppendLine(e.Data);
                 process.BeginErrorReadLine();
-                process.StandardInput.Write(script.Replace("\r", "") + "\nquit\n");
+                var output = new StringBuilder();
+                var parts = script.Replace("\r", "").Split("\n--\n");
+                for (int i = 0; i < parts.Length; i++)
+                {
+                    if (i > 0)
+                    {
+                        process.StandardInput.Write("show\n");
+                        process.StandardInput.Flush();
+                        bool shown = false;
+                        for (string line; (line = process.StandardOutput.ReadLine()) != null;)
+                        {
+                            output.AppendLine(line);
+                            if (line == "> show")
+                                shown = true;
+                            else if (shown && line.Length == 0)
+                                break;
+                        }
+                        between?.Invoke();
+                    }
+                    process.StandardInput.Write(parts[i] + "\n");
+                    process.StandardInput.Flush();
+                }
+                process.StandardInput.Write("quit\n");
                 process.StandardInput.Close();
-                string output = process.StandardOutput.ReadToEnd();
+                output.Append(process.StandardOutput.ReadToEnd());
                 if (!process.WaitForExit(120000))
                     process.Kill();
-                return output + errors;
+                return output.Replace("\r", "").ToString() + errors;
             }
         }
 
@@ -80,5 +107,10 @@ namespace ElneVik.Tests
         }
 
         public const string FirstRunWizard = "answer OK\ntap Continue\ntap Let's go!\ntap Next!\ntap Jumping\ntap Enjoy Renrino!";
+
+        /// <summary>The first run with English, the other languages named, and every category; the advert popup is left open.</summary>
+        public static string WizardWithAllCategories(params string[] languages) =>
+            "answer OK\ntap Continue\ntap Let's go!\n" + string.Concat(Array.ConvertAll(languages, x => "tap " + x + "\n"))
+            + "tap Next!\ntap Dressage\ntap Jumping\ntap Other disciplines\ntap Other news\ntap Auctions & Breeding\ntap Enjoy Renrino!";
     }
 }

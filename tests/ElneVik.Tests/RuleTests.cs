@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using ElneVik.Classes;
+using ElneVik.Templates;
 using Xamarin.Forms;
 using Xunit;
 
@@ -82,7 +83,51 @@ namespace ElneVik.Tests
             var reader = new FeedReader(FeedReader.FeedReaderType.Live);
             reader.GetFeedsFromDDBB().Wait();
 
-            Assert.Equal(new[] { "current-late", "current-early", "upcoming-late", "upcoming-soon", "past" }, reader.Select(x => x.Id));
+            Assert.Equal(new[] { "current-late", "current-early", "upcoming-late", "upcoming-soon", "past" }, reader.Select(x => x.Id).Where(x => x != "edge-live"));
+        }
+
+        [Fact]
+        public void StoredLiveEventsChangeOnlyWithTheirDatesOrLink()
+        {
+            Live Event(string title, string link, int endDays) => new Live
+            {
+                Id = "edge-live",
+                Title = title,
+                Link = link,
+                PublicationDate = DateTime.Today.AddDays(-1),
+                EndDate = DateTime.Today.AddDays(endDays)
+            };
+            DDBB.RenriNoDDBB.CreateDDBB();
+            Live Stored() => DDBB.RenriNoDDBB.GetItems<Live>().Result.Single(x => x.Id == "edge-live");
+
+            Assert.Equal(1, DDBB.RenriNoDDBB.InsertUpdateAll(new List<Live> { Event("First", "https://live.example/a", 1) }).Result);
+            Assert.Equal(0, DDBB.RenriNoDDBB.InsertUpdateAll(new List<Live> { Event("Renamed", "https://live.example/a", 1) }).Result);
+            Assert.Equal("First", Stored().Title);
+            DDBB.RenriNoDDBB.InsertUpdateAll(new List<Live> { Event("Moved", "https://live.example/a", 3) }).Wait();
+            Assert.Equal(("Moved", DateTime.Today.AddDays(3)), (Stored().Title, Stored().EndDate));
+            DDBB.RenriNoDDBB.InsertUpdateAll(new List<Live> { Event("Relinked", "https://live.example/b", 3) }).Wait();
+            Assert.Equal("https://live.example/b", Stored().Link);
+        }
+
+        [Fact]
+        public void LiveStatusTurnsAtDayEdges()
+        {
+            Live Event(DateTime start, DateTime end) => new Live { PublicationDate = start, EndDate = end };
+            var today = DateTime.Today;
+
+            Assert.Equal("Upcoming", Event(today.AddDays(1), today.AddDays(2)).Status);
+            Assert.Equal("Current", Event(today.AddDays(1).AddTicks(-1), today.AddDays(1)).Status);
+            Assert.Equal("Current", Event(today.AddDays(-5), today.AddDays(-1)).Status);
+            Assert.Equal("", Event(today.AddDays(-5), today.AddDays(-1).AddTicks(-1)).Status);
+            Assert.Equal("Current", new Live { PublicationDate = today.AddHours(9) }.Status);
+        }
+
+        [Fact]
+        public void SearchIgnoresAccentsAndCase()
+        {
+            Assert.Equal("campeonato de equitacion", "Campeonato de Equitación".RemoveDiacritics());
+            Assert.Equal("ecole francaise", "ÉCOLE FRANÇAISE".RemoveDiacritics());
+            Assert.Contains("equitacion".RemoveDiacritics(), "Copa de Equitación".RemoveDiacritics());
         }
     }
 }
