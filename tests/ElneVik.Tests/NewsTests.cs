@@ -52,7 +52,11 @@ namespace ElneVik.Tests
         {
             using (var services = new ServicesRun())
             {
-                string output = Run(services, DeviceRun.NewHome(), DeviceRun.WizardWithAllCategories() + "\ntap Close\ntab 2");
+                string liveFile = Path.Combine(services.DataFolder, "live.json");
+                string output = Run(services, DeviceRun.NewHome(), DeviceRun.WizardWithAllCategories() + "\ntap Close\ntab 2\n--\npull",
+                    () => File.WriteAllText(liveFile, "[{\"RowKey\": \"l99\", \"date\": \"now-1h\", \"endDate\": \"now+1h\", \"type\": \"Live\", \"category\": \"Jumping\", \"language\": \"en\", "
+                        + "\"source\": \"Live Scores\", \"location\": \"Oslo\", \"external_url_link\": \"https://live.example/l99\", \"title\": \"Nordic Cup\"}," + File.ReadAllText(liveFile).TrimStart().Substring(1)));
+                Assert.Contains("Nordic Cup | Current | image location.png | Oslo", Rows(DeviceRun.After(output, "pull"))[0]);
                 var rows = Rows(DeviceRun.After(output, "tab 2"));
                 Assert.Equal(4, rows.Length);
                 Assert.Matches(@"Global Champions Tour \| Current \| image location.png \| Doha \| image ic_access_time_white_48dp.png \| \d\d/\d\d/\d{4} \| - \d\d/\d\d/\d{4}", rows[0]);
