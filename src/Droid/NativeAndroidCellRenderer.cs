@@ -5,6 +5,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using View = Android.Views.View;
 
+[assembly: ExportRenderer(typeof(ElneVik.Classes.NativeCell), typeof(ElneVik.Droid.NativeAndroidCellRenderer))]
 namespace ElneVik.Droid
 {
     public class NativeAndroidCellRenderer : ViewCellRenderer

@@ -44,8 +44,10 @@ namespace Device
 
         public static string Describe(WebView web)
         {
-            var settings = (Of(web) as WebViewRenderer)?.Control?.Settings;
-            return settings == null ? "" : $" (zoom {(settings.SupportZoom ? "on" : "off")}, built-in zoom {(settings.BuiltInZoomControls ? "on" : "off")}, zoom buttons {(settings.DisplayZoomControls ? "shown" : "hidden")})";
+            var control = (Of(web) as WebViewRenderer)?.Control;
+            var settings = control?.Settings;
+            return settings == null ? "" : $" (zoom {(settings.SupportZoom ? "on" : "off")}, built-in zoom {(settings.BuiltInZoomControls ? "on" : "off")}, "
+                + $"zoom buttons {(settings.DisplayZoomControls ? "shown" : "hidden")}, chrome client {control.ChromeClient?.GetType().Name})";
         }
     }
 }

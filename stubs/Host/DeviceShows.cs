@@ -20,9 +20,14 @@ namespace Stubs
         public static string ShareSheet { get; set; }
         public static Android.App.Notification LastNotification { get; private set; }
 
-        public static void AddChannel(string id) { lock (Gate) if (!channels.Contains(id)) channels.Add(id); }
+        public static void AddChannel(string id)
+        {
+            lock (Gate)
+                if (!channels.Contains(id))
+                    channels.Add(id);
+            Show("notification channel " + id);
+        }
         public static bool HasChannel(string id) { lock (Gate) return channels.Contains(id); }
-        public static IList<string> Channels { get { lock (Gate) return channels.ToList(); } }
 
         public static void Notify(int id, Android.App.Notification notification)
         {

@@ -129,5 +129,17 @@ namespace ElneVik.Tests
             Assert.Equal("ecole francaise", "ÉCOLE FRANÇAISE".RemoveDiacritics());
             Assert.Contains("equitacion".RemoveDiacritics(), "Copa de Equitación".RemoveDiacritics());
         }
+
+        [Fact]
+        public void LocationIsTheDevicePositionWhenItHasOne()
+        {
+            Environment.SetEnvironmentVariable("DEVICE_LOCATION", null);
+            Assert.Null(new Location().GetCurrentLocation().Result);
+
+            Environment.SetEnvironmentVariable("DEVICE_LOCATION", "52.37,4.89");
+            var position = new Location().GetCurrentLocation().Result;
+            Environment.SetEnvironmentVariable("DEVICE_LOCATION", null);
+            Assert.Equal((52.37, 4.89), (position.Latitude, position.Longitude));
+        }
     }
 }

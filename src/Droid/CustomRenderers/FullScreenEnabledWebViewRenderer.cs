@@ -10,6 +10,11 @@ namespace ElneVik.Droid.CustomRenderers
         public FullScreenEnabledWebViewRenderer(Context context) : base(context)
         {
         }
+        protected override FormsWebChromeClient GetFormsWebChromeClient()
+        {
+            return new FullScreenEnabledWebChromeClient();
+        }
+
         protected override void OnElementChanged(ElementChangedEventArgs<Xamarin.Forms.WebView> e)
         {
             base.OnElementChanged(e);

@@ -20,7 +20,7 @@ namespace ElneVik.Droid.Helpers
         void SendRegistrationToServer(string token)
         {
             // Register with Notification Hubs
-            hub = new WindowsAzure.Messaging.NotificationHub("RenriNoNotifications", "<AZURE_NOTIFICATION_HUB_LISTEN_CONNECTION_STRING>", this);
+            hub = new WindowsAzure.Messaging.NotificationHub(Classes.Constants.NotificationHubName, Classes.Constants.ListenConnectionString, this);
             // An empty tag array registers the token with no tags, so tag-targeted sends won't
             // reach this device.
             var tags = new List<string>() {  };
