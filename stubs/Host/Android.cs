@@ -11,10 +11,7 @@ namespace Android.Runtime
     [AttributeUsage(AttributeTargets.All)]
     public class GeneratedEnumAttribute : Attribute { }
 
-    public class RaiseThrowableEventArgs : EventArgs
-    {
-        public Exception Exception { get; set; }
-    }
+    public class RaiseThrowableEventArgs : EventArgs { }
 
     public static class AndroidEnvironment
     {
@@ -30,7 +27,7 @@ namespace Android.Runtime
 
 namespace Android.OS
 {
-    public enum BuildVersionCodes { M = 23, N = 24, O = 26, P = 28, Q = 29 }
+    public enum BuildVersionCodes { O = 26, Q = 29 }
 
     public static class Build
     {
@@ -87,8 +84,7 @@ namespace Android.Content
     public class Intent
     {
         public Intent() { }
-        public Intent(Context context, Type type) { Component = type; }
-        public Type Component { get; }
+        public Intent(Context context, Type type) { }
         public string Action { get; set; }
         public ActivityFlags Flags { get; private set; }
         public Android.OS.Bundle Extras { get; private set; }
@@ -226,7 +222,6 @@ namespace Android.App
     {
         public string Label { get; set; }
         public string Theme { get; set; }
-        public bool MainLauncher { get; set; }
         public Android.Content.PM.ConfigChanges ConfigurationChanges { get; set; }
         public Android.Content.PM.ScreenOrientation ScreenOrientation { get; set; }
     }
@@ -309,10 +304,9 @@ namespace Android.App
     public class PendingIntent
     {
         public Android.Content.Intent Intent { get; private set; }
-        public PendingIntentFlags Flags { get; private set; }
 
         public static PendingIntent GetActivity(Android.Content.Context context, int requestCode, Android.Content.Intent intent, PendingIntentFlags flags) =>
-            new PendingIntent { Intent = intent, Flags = flags };
+            new PendingIntent { Intent = intent };
     }
 
     public class NotificationManager

@@ -20,8 +20,6 @@ namespace Xamarin.Forms
 {
     public static class Forms
     {
-        public static bool IsInitialized { get; private set; }
-
         public static void Init(Android.Content.Context activity, Android.OS.Bundle bundle)
         {
             Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.Create));
@@ -31,7 +29,6 @@ namespace Xamarin.Forms
             DependencyService.Register<ISystemResourcesProvider, Platform.Android.SystemResourcesProvider>();
             DependencyService.Register<IDeserializer, Platform.Android.PropertiesDeserializer>();
             Ticker.SetDefault(new Platform.Android.EndAtOnceTicker());
-            IsInitialized = true;
         }
     }
 }

@@ -50,11 +50,9 @@ namespace Plugin.VersionTracking
         XElement Manifest => manifest ?? (manifest = XDocument.Load(Path.Combine(AppContext.BaseDirectory, "AndroidManifest.xml")).Root);
         public string CurrentVersion => (string)Manifest.Attribute(AndroidNs + "versionName");
         public string CurrentBuild => (string)Manifest.Attribute(AndroidNs + "versionCode");
-        public bool IsTracked { get; private set; }
 
         public void Track()
         {
-            IsTracked = true;
             DeviceShows.Show($"version tracking {CurrentVersion}({CurrentBuild})");
         }
     }
@@ -71,7 +69,6 @@ namespace Plugin.Geolocator.Abstractions
     {
         public double Latitude { get; set; }
         public double Longitude { get; set; }
-        public DateTimeOffset Timestamp { get; set; }
     }
 }
 
@@ -98,8 +95,7 @@ namespace Plugin.Geolocator
             lastKnown = new Position
             {
                 Latitude = double.Parse(parts[0], CultureInfo.InvariantCulture),
-                Longitude = double.Parse(parts[1], CultureInfo.InvariantCulture),
-                Timestamp = DateTimeOffset.Now
+                Longitude = double.Parse(parts[1], CultureInfo.InvariantCulture)
             };
             return Task.FromResult(lastKnown);
         }
@@ -125,7 +121,6 @@ namespace Xamarin.Forms.Extended
     public class InfiniteScrollCollection<T> : ObservableCollection<T>
     {
         public InfiniteScrollCollection() { }
-        public InfiniteScrollCollection(IEnumerable<T> collection) : base(collection) { }
     }
 }
 
@@ -142,7 +137,6 @@ namespace Xamarin.Essentials
     public class ShareTextRequest
     {
         public string Title { get; set; }
-        public string Text { get; set; }
         public string Uri { get; set; }
     }
 
@@ -151,7 +145,7 @@ namespace Xamarin.Essentials
     {
         public static Task RequestAsync(ShareTextRequest request)
         {
-            DeviceShows.ShareSheet = string.Join(" | ", new[] { request.Title, request.Text, request.Uri }.Where(x => !string.IsNullOrEmpty(x)));
+            DeviceShows.ShareSheet = string.Join(" | ", new[] { request.Title, request.Uri }.Where(x => !string.IsNullOrEmpty(x)));
             return Task.CompletedTask;
         }
     }

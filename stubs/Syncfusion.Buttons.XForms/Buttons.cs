@@ -75,9 +75,5 @@ namespace Syncfusion.XForms.Buttons
 
 namespace Syncfusion.Buttons.XForms.SfChip
 {
-    public class SelectionChangedEventArgs : EventArgs
-    {
-        public object AddedItem { get; set; }
-        public object RemovedItem { get; set; }
-    }
+    public class SelectionChangedEventArgs : EventArgs { }
 }

@@ -36,15 +36,14 @@ namespace Syncfusion.ListView.XForms
     public class GroupResult
     {
         public object Key { get; set; }
-        public IList<object> Items { get; set; }
     }
 
     public class ItemTappedEventArgs : EventArgs { public object ItemData { get; set; } }
     public class ItemAppearingEventArgs : EventArgs { public object ItemData { get; set; } }
     public class ItemDisappearingEventArgs : EventArgs { public object ItemData { get; set; } }
-    public class SwipeStartedEventArgs : EventArgs { public object ItemData { get; set; } public int ItemIndex { get; set; } public bool Cancel { get; set; } }
+    public class SwipeStartedEventArgs : EventArgs { public object ItemData { get; set; } public bool Cancel { get; set; } }
     public class SwipeEndedEventArgs : EventArgs { public object ItemData { get; set; } public int ItemIndex { get; set; } }
-    public class QueryItemSizeEventArgs : EventArgs { public object ItemData { get; set; } public int ItemIndex { get; set; } public double ItemSize { get; set; } public bool Handled { get; set; } }
+    public class QueryItemSizeEventArgs : EventArgs { public object ItemData { get; set; } public double ItemSize { get; set; } public bool Handled { get; set; } }
 
     public class SfListView : ContentView
     {
@@ -107,7 +106,7 @@ namespace Syncfusion.ListView.XForms
         public bool Swipe(object item)
         {
             int index = DataSource.Items.IndexOf(item);
-            var started = new SwipeStartedEventArgs { ItemData = item, ItemIndex = index };
+            var started = new SwipeStartedEventArgs { ItemData = item };
             SwipeStarted?.Invoke(this, started);
             if (!AllowSwiping || started.Cancel)
                 return false;
@@ -169,7 +168,7 @@ namespace Syncfusion.ListView.XForms
                 DataSource.Items = grouped.SelectMany(g => g).ToList();
                 foreach (var group in grouped)
                 {
-                    entries.Add(new GroupResult { Key = group.Key, Items = group.ToList() });
+                    entries.Add(new GroupResult { Key = group.Key });
                     entries.AddRange(group);
                 }
             }
@@ -182,7 +181,7 @@ namespace Syncfusion.ListView.XForms
                 var view = entry is GroupResult ? CreateView(GroupHeaderTemplate, entry) : GetItemView(entry);
                 if (view == null)
                     continue;
-                var size = new QueryItemSizeEventArgs { ItemData = entry, ItemIndex = i, ItemSize = ItemSize };
+                var size = new QueryItemSizeEventArgs { ItemData = entry, ItemSize = ItemSize };
                 QueryItemSize?.Invoke(this, size);
                 view.HeightRequest = size.ItemSize;
                 rowStack.Children.Add(view);

@@ -32,7 +32,6 @@ namespace Syncfusion.XForms.PopupLayout
         public static SfPopupLayout Open { get; private set; }
 
         public PopupView PopupView { get; } = new PopupView();
-        public bool IsOpen => Open == this;
 
         public event EventHandler Closed;
 
