@@ -36,8 +36,7 @@ namespace FFImageLoading
     public class ImageService
     {
         public static ImageService Instance { get; } = new ImageService();
-        public FFImageLoading.Config.Configuration Config { get; private set; } = new FFImageLoading.Config.Configuration();
-        public void Initialize(FFImageLoading.Config.Configuration configuration) => Config = configuration;
+        public void Initialize(FFImageLoading.Config.Configuration configuration) { }
         public Task InvalidateCacheAsync(FFImageLoading.Cache.CacheType cacheType) => Task.CompletedTask;
         public void InvalidateMemoryCache() { }
     }

@@ -134,11 +134,9 @@ namespace Android.Views
 
     public class Window
     {
-        public WindowManagerFlags Flags { get; private set; }
-        public Android.Graphics.Color StatusBarColor { get; private set; }
-        public void ClearFlags(WindowManagerFlags flags) => Flags &= ~flags;
-        public void AddFlags(WindowManagerFlags flags) => Flags |= flags;
-        public void SetStatusBarColor(Android.Graphics.Color color) => StatusBarColor = color;
+        public void ClearFlags(WindowManagerFlags flags) { }
+        public void AddFlags(WindowManagerFlags flags) { }
+        public void SetStatusBarColor(Android.Graphics.Color color) { }
     }
 }
 

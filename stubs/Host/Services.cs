@@ -42,7 +42,6 @@ namespace WindowsAzure.Messaging
     public class Registration
     {
         public string RegistrationId { get; set; }
-        public string PNSHandle { get; set; }
     }
 
     public class NotificationHub
@@ -70,7 +69,7 @@ namespace WindowsAzure.Messaging
             if (string.IsNullOrEmpty(pnsHandle))
                 throw new ArgumentException("The token is empty", nameof(pnsHandle));
             var hash = SHA256.HashData(Encoding.UTF8.GetBytes(connection["Endpoint"] + "|" + hubPath + "|" + pnsHandle));
-            var registration = new Registration { PNSHandle = pnsHandle, RegistrationId = new Guid(hash.Take(16).ToArray()).ToString() };
+            var registration = new Registration { RegistrationId = new Guid(hash.Take(16).ToArray()).ToString() };
             DeviceShows.Show($"hub {hubPath}: token {pnsHandle} registered as {registration.RegistrationId}");
             return registration;
         }
