@@ -984,7 +984,7 @@ namespace ElneVik.Templates
                 DisplayAlert("Exit Renrino?", "Do you want to exit Renrino?", "Exit", "Cancel").ContinueWith(task =>
                 {
                     if (task.Result)
-                        System.Diagnostics.Process.GetCurrentProcess().CloseMainWindow();
+                        System.Diagnostics.Process.GetCurrentProcess().Kill();
                 });
             }
             else

@@ -32,5 +32,17 @@ namespace ElneVik.Tests
             Assert.DoesNotContain("AppLanguageSelection", second);
             Assert.Contains("tabs: *1:", DeviceRun.After(second, "show"));
         }
+
+        [Fact]
+        public void BackOnTheNewsTabAsksAndExitEndsTheApp()
+        {
+            string output = DeviceRun.Run(DeviceRun.NewHome(), DeviceRun.FirstRunWizard + "\nback\nanswer Cancel\nback\nanswer Exit\nshow");
+
+            Assert.Contains("dialog: Exit Renrino? / Do you want to exit Renrino? [Exit] [Cancel]", DeviceRun.After(output, "back", 1));
+            Assert.Contains("tabs: *1:", DeviceRun.After(output, "answer Cancel"));
+            int exit = output.IndexOf("> answer Exit\n");
+            Assert.True(exit > 0);
+            Assert.Equal("", output.Substring(exit + "> answer Exit\n".Length).Trim());
+        }
     }
 }
