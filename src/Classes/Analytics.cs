@@ -23,7 +23,7 @@ namespace ElneVik.Classes
         public static Dictionary<string, string> GetUserAnalytics()
         {
             // Any failure, including a duplicate key from Add, is logged, and the method returns
-            // null instead of a partial dictionary.
+            // an empty dictionary instead of a partial one.
             try
             {
                 Dictionary<string, string> dictToReturn = new Dictionary<string, string>();
@@ -51,7 +51,7 @@ namespace ElneVik.Classes
             catch (Exception ex)
             {
                 Console.WriteLine("An error occurred while setting analytics, {0}", ex.Message);
-                return null;
+                return new Dictionary<string, string>();
             }
         }
 

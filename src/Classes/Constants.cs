@@ -132,10 +132,9 @@ namespace ElneVik.Classes
         public static int RatingLapseOfDays = 7;
 
         /// <summary>
-        /// This hex value and RenriNoColor are kept by hand and do not match: ecb130 is
-        /// 236,177,48, while the colour is 235,193,48.
+        /// This hex value and RenriNoColor are kept by hand and must match: ebc130 is 235,193,48.
         /// </summary>
-        public const string RenriNoColorHex = "ecb130";
+        public const string RenriNoColorHex = "ebc130";
 
 
         public static Color RenriNoColor = Color.FromRgb(235, 193, 48);

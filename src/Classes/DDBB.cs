@@ -383,8 +383,9 @@ namespace ElneVik.Classes
         {
             if (System.IO.File.Exists(SQLitePath))
             {
-                // The static connection stays open to this path. The retry in CreateDDBB writes
-                // through that same connection.
+                // The static connection is closed first, so the retry in CreateDDBB opens the new
+                // file instead of writing to the deleted one.
+                db.CloseAsync().Wait();
                 System.IO.File.Delete(SQLitePath);
             }
         }

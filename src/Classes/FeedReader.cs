@@ -51,7 +51,7 @@ namespace ElneVik.Classes
                     var result = await RenriNoDDBB.GetItems<Feed>();
                     var filter = result.Where(x => x.PublicationDate.Date <= DateTime.Now.AddDays(1)).ToList();
 
-                    AddItemsToThis(result);
+                    AddItemsToThis(filter);
                 }
                 else {
                     var lives = await RenriNoDDBB.GetItems<Live>();
@@ -75,6 +75,7 @@ namespace ElneVik.Classes
             }
             catch (Exception)
             {
+                _suppressNotification = false;
                 throw;
             }
         }
@@ -237,9 +238,9 @@ namespace ElneVik.Classes
             }
             else
             {
-                // News requests carry lastDate set to ten days before now, in local time formatted
-                // with a literal "Z" suffix. Live requests carry no date bound.
-                return string.Format("{0}{1}{2}?categories={3}&languages={4}&lastDate={5}", "https://feeds-service.example", "/api/v1", "/feeds", string.Join(",", selectedCategories), string.Join(",", selectedLanguages), DateTime.Now.AddDays(-10).ToString("yyyy-MM-ddTHH:mm:ssZ"));
+                // News requests carry lastDate set to ten days before now, in UTC with a "Z"
+                // suffix. Live requests carry no date bound.
+                return string.Format("{0}{1}{2}?categories={3}&languages={4}&lastDate={5}", "https://feeds-service.example", "/api/v1", "/feeds", string.Join(",", selectedCategories), string.Join(",", selectedLanguages), DateTime.UtcNow.AddDays(-10).ToString("yyyy-MM-ddTHH:mm:ssZ"));
             }
         }
 
@@ -307,6 +308,7 @@ namespace ElneVik.Classes
                                 try
                                 {
                                     var getNewDataFromWeb = url + "&nextPartitionKey=" + nextPartitionKey + "&nextRowKey=" + nextRowKey;
+                                    var requestedRowKey = nextRowKey;
                                     // Both tokens are cleared before the request. A page that
                                     // fails or has no "items" leaves them empty, and that ends the
                                     // while loop instead of retrying the same page.
@@ -329,7 +331,7 @@ namespace ElneVik.Classes
                                                 // request the same page forever, so the page fails
                                                 // here and the loop ends because both tokens were
                                                 // already cleared.
-                                                if (ret["nextRowKey"].Value<string>() == nextRowKey)
+                                                if (ret["nextRowKey"].Value<string>() == requestedRowKey)
                                                     throw new Exception("Continuation token not being updated. Throwing to avoid loop.");
                                                 nextRowKey = ret["nextRowKey"].Value<string>();
                                             }
@@ -339,12 +341,12 @@ namespace ElneVik.Classes
                                             {
                                                 List<Feed> feeds = GetFeedsFromPage(resultFeeds, isFirstTime);
                                                 totalItems += await RenriNoDDBB.InsertUpdateAll(feeds);
-                                                GetFeedsFromDDBB(shouldUpdate);
+                                                await GetFeedsFromDDBB(shouldUpdate);
                                             }
                                             else { //Live
                                                 List<Live> lives = GetLiveFromPage(resultFeeds, isFirstTime);
                                                 await RenriNoDDBB.InsertUpdateAll(lives);
-                                                GetFeedsFromDDBB(shouldUpdate);
+                                                await GetFeedsFromDDBB(shouldUpdate);
                                             }
 
                                             if(shouldUpdate)

@@ -92,6 +92,7 @@ namespace ElneVik.Classes
                         Content = gridContent
                     }
                 };
+                SetMenuActions(nativeCell);
 
                 return nativeCell;
 

@@ -57,9 +57,9 @@ namespace ElneVik.Classes
     {
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            // Throws when the bound value is null. ConvertBack translates again rather than
+            // A null bound value gives an empty string. ConvertBack translates again rather than
             // reversing the conversion.
-            return TranslateExtension.GetStringForCurrentLanguage(value.ToString());
+            return TranslateExtension.GetStringForCurrentLanguage(value?.ToString() ?? "");
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)

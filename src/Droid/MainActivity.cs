@@ -63,7 +63,7 @@ namespace ElneVik.Droid
             }
             catch (Exception ex)
             {
-
+                Classes.Logging.WriteExceptionLogging(ex);
             }
         }
         
@@ -147,7 +147,7 @@ namespace ElneVik.Droid
         /// </summary>
         /// <param name="sender">The sender.</param>
         /// <param name="e">The <see cref="RaiseThrowableEventArgs" /> instance containing the event data.</param>
-        private void AndroidEnvironment_UnhandledExceptionRaiser(object sender, RaiseThrowableEventArgs e)
+        private static void AndroidEnvironment_UnhandledExceptionRaiser(object sender, RaiseThrowableEventArgs e)
         {
         }
 
@@ -200,7 +200,7 @@ namespace ElneVik.Droid
                 Classes.Logging.WriteExceptionLogging(ex);
             }
         }
-        private void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e)
+        private static void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e)
         {
         }
 

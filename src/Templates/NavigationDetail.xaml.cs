@@ -94,10 +94,10 @@ namespace ElneVik.Templates {
             try {
                 // The Uri constructor throws on a malformed link, and the exception goes to the
                 // caller.
-                Uri uri = new Uri(AssociatedFeed.Link);
+                Uri uri = new Uri(feed.Link);
                 lblHost.Text = uri.Host;
                 CustomWebView.Source = uri.ToString();
-                Analytics.LogNavigation(AssociatedFeed);
+                Analytics.LogNavigation(feed);
             } catch (Exception) {
                 throw;
             }

@@ -504,8 +504,7 @@ namespace ElneVik.Templates
                 {
                     // AlreadyOpen is static, so one tap lock is shared by every NewsPage instance;
                     // it blocks a second detail page until Detail_Disappearing or CloseModal
-                    // clears it. Ad links opened in the browser never push a page, so nothing
-                    // clears the lock on that path.
+                    // clears it. A tap that pushes no page clears it below.
                     AlreadyOpen = true;
                     if (e.ItemData.GetType() == typeof(Feed))
                     {
@@ -561,6 +560,12 @@ namespace ElneVik.Templates
                                 await Navigation.PushModalAsync(detailPage);
                             }
                         }
+                    }
+
+                    // Ads opened in the browser and items with no link push no detail page.
+                    if (Navigation.ModalStack.Count == 0)
+                    {
+                        AlreadyOpen = false;
                     }
                 }
             }
@@ -643,8 +648,7 @@ namespace ElneVik.Templates
             {
                 if (searchBar.Text.Count() > 0)
                 {
-                    // Only the query is lower-cased, so titles containing capitals match only
-                    // where their text is already lower case.
+                    // RemoveDiacritics lower-cases both sides, so the match also ignores case.
                     string textToComparte = searchBar.Text.ToLower();
                     var compareInfo = CultureInfo.InvariantCulture.CompareInfo;
 
@@ -1061,12 +1065,13 @@ namespace ElneVik.Templates
                 }
                 else
                 {
-                    // On the Favourites page, unfavouriting also clears the flag on the matching
-                    // news item so the news list stays consistent.
+                    // On the Favourites page, unfavouriting removes the item and also clears the flag
+                    // on the matching news item, if any, so the news list stays consistent.
                     f = DataSources.NewsFeed.FirstOrDefault((Feed x) => x.Id == feed.Id);
-                    if (!feed.Favourite && f != null)
+                    if (!feed.Favourite)
                     {
-                        f.Favourite = false;
+                        if (f != null)
+                            f.Favourite = false;
                         DataSources.FavoritesFeed.Remove(feed);
                     }
                 }
@@ -1254,8 +1259,8 @@ namespace ElneVik.Templates
         {
             // The Navigating handler is attached only after the first navigation finishes, so
             // loading the ad page itself is not cancelled; later taps inside the ad are
-            // intercepted. Each Navigated event adds the handler again, so it can run more than
-            // once per tap.
+            // intercepted. It is removed first, so each Navigated event leaves a single handler.
+            popupContent.Navigating -= PopupContent_Navigating;
             popupContent.Navigating += PopupContent_Navigating;
         }
 

@@ -126,7 +126,7 @@ namespace ElneVik.Tests
             {
                 string output = Run(services, DeviceRun.NewHome(), DeviceRun.WizardWithAllCategories("Español") + "\ntap Close\ntab 3\n"
                     + "type Search here... equitacion\ntap Copa de Equitación\ntap ic_favorite_noSelected_white_48dp.png\ntap ic_close_white_48dp.png\nanswer Not now\n"
-                    + "swipe Campeonato\ntap ic_favorite_white_48dp.png\ntype Search here... zzzz\ntype Search here...\ntab 4");
+                    + "swipe Campeonato\ntap ic_favorite_white_48dp.png\ntype Search here... zzzz\ntype Search here...\ntab 4\nswipe Copa\ntap ic_favorite_white_48dp.png");
 
                 var found = Rows(DeviceRun.After(output, "type Search here... equitacion"));
                 Assert.Equal("group: LIVE EVENTS", found[0]);
@@ -144,6 +144,7 @@ namespace ElneVik.Tests
                 Assert.Contains("Copa de Equitación", favourites[1]);
                 Assert.Equal("group: NEWS", favourites[2]);
                 Assert.Contains("Campeonato de Equitación", favourites[3]);
+                Assert.DoesNotContain(Rows(DeviceRun.After(output, "tap ic_favorite_white_48dp.png")), x => x.Contains("Copa de Equitación"));
             }
         }
 
@@ -153,15 +154,17 @@ namespace ElneVik.Tests
             using (var services = new ServicesRun())
             {
                 File.WriteAllText(Path.Combine(services.DataFolder, "advertising.json"),
-                    "{\"AdvertisingPost\": [{\"Id\": \"first\", \"Title\": \"Advert at the top\", \"Link\": \"https://shop.example/a\", \"Position\": 0},"
+                    "{\"AdvertisingPost\": [{\"Id\": \"first\", \"Title\": \"Advert at the top\", \"Link\": \"https://shop.example/a\", \"Position\": 0, \"OpenInBrowser\": true},"
                     + " {\"Id\": \"last\", \"Title\": \"Advert past the end\", \"Link\": \"https://shop.example/b\", \"Position\": 50}]}");
-                string output = Run(services, DeviceRun.NewHome(), DeviceRun.WizardWithAllCategories());
+                string output = Run(services, DeviceRun.NewHome(), DeviceRun.WizardWithAllCategories() + "\ntap Advert at the top\ntap Nations Cup team");
 
                 var rows = Rows(DeviceRun.After(output, "tap Enjoy Renrino!"));
                 Assert.DoesNotContain("== popup", output);
                 Assert.Equal(13, rows.Length);
                 Assert.Contains("Sponsored | Advert at the top", rows[0]);
                 Assert.Contains("Sponsored | Advert past the end", rows[12]);
+                Assert.Contains("opened https://shop.example/a", DeviceRun.After(output, "tap Advert at the top"));
+                Assert.Contains("web https://news.example/n03 ", DeviceRun.After(output, "tap Nations Cup team"));
             }
         }
     }

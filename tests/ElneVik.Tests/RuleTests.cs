@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using ElneVik.Classes;
 using ElneVik.Templates;
@@ -54,12 +55,27 @@ namespace ElneVik.Tests
                 Assert.Equal("Jumping", "Jumping".GetStringForCurrentLanguage());
                 Assert.Equal("Auctions & Breeding", TranslateExtension.GetStringForCurrentLanguage("Auctions"));
                 Assert.Equal("no_such_key", TranslateExtension.GetStringForCurrentLanguage("no_such_key"));
+                Assert.Equal("", new TranslateConverter().Convert(null, typeof(string), null, CultureInfo.CurrentCulture));
             }
             finally
             {
                 Constants.Translate.Translations.Remove("de");
                 CultureInfo.CurrentCulture = culture;
             }
+        }
+
+        [Fact]
+        public void NewsCardMenuMarksTheItemAsFavourite()
+        {
+            DDBB.RenriNoDDBB.CreateDDBB();
+            var feed = new Feed { Id = "menu-card", Title = "Menu card", Link = "https://news.example/menu", SourceName = "Horse Daily", Category = "Jumping" };
+            var cell = NewsCellTemplate.GetTemplate();
+            cell.BindingContext = feed;
+
+            Assert.Equal(new[] { "Share", "Mark as favorite" }, cell.ContextActions.Select(x => x.Text));
+            ((IMenuItemController)cell.ContextActions[1]).Activate();
+            Assert.True(feed.Favourite);
+            DDBB.RenriNoDDBB.ClearDDBB();
         }
 
         [Fact]
@@ -107,6 +123,18 @@ namespace ElneVik.Tests
             Assert.Equal(("Moved", DateTime.Today.AddDays(3)), (Stored().Title, Stored().EndDate));
             DDBB.RenriNoDDBB.InsertUpdateAll(new List<Live> { Event("Relinked", "https://live.example/b", 3) }).Wait();
             Assert.Equal("https://live.example/b", Stored().Link);
+        }
+
+        [Fact]
+        public void AnUnreadableDatabaseIsDeletedAndBuiltAgain()
+        {
+            DDBB.RenriNoDDBB.CreateDDBB();
+            DDBB.db.CloseAsync().Wait();
+            File.WriteAllText(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "renrino.sqlite"), new string('x', 4096));
+
+            DDBB.RenriNoDDBB.CreateDDBB();
+            Assert.True(DDBB.RenriNoDDBB.DoesDatabaseExist());
+            Assert.Empty(DDBB.RenriNoDDBB.GetItems<Live>().Result);
         }
 
         [Fact]
