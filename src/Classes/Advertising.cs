@@ -96,7 +96,7 @@ namespace ElneVik.Classes
         {
             // Categories are joined by enum name and languages as given; an empty list yields an
             // empty parameter, e.g. "categories=&languages=en".
-            return $"https://feedservices.example/api/v1/advertising?categories={string.Join(",", selectedCategories)}&languages={string.Join(",", selectedLanguages)}";
+            return $"https://feedservices.example{Constants.APIUrl}{Constants.AvertisingApiEndPoint}?categories={string.Join(",", selectedCategories)}&languages={string.Join(",", selectedLanguages)}";
         }
     }
 

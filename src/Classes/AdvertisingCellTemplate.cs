@@ -19,7 +19,7 @@ namespace ElneVik.Classes
                     BackgroundColor = Color.Black,
                     Padding = 0,
                     Margin = 0,
-                    HeightRequest = 250,
+                    HeightRequest = Advertising.FeedHeight,
                     RowDefinitions = new RowDefinitionCollection
                     {
                         new RowDefinition {Height = GridLength.Auto},
@@ -32,7 +32,7 @@ namespace ElneVik.Classes
                 {
                     Padding = 0,
                     Margin = 0,
-                    HeightRequest = 250,
+                    HeightRequest = Advertising.FeedHeight,
                     ColumnDefinitions = new ColumnDefinitionCollection
                     {
                         new ColumnDefinition {Width = GridLength.Star},
@@ -136,8 +136,8 @@ namespace ElneVik.Classes
             var imageCover = new FFImageLoading.Forms.CachedImage
             {
                 Aspect = Aspect.AspectFill,
-                LoadingPlaceholder = "RenrinoImgNews.png",
-                ErrorPlaceholder = "RenrinoImgNews.png"
+                LoadingPlaceholder = Constants.RenrinoImagePlaceHolder,
+                ErrorPlaceholder = Constants.RenrinoImagePlaceHolder
             };
 
             imageCover.SetBinding(FFImageLoading.Forms.CachedImage.SourceProperty, new Binding("ImageURL"));

@@ -61,13 +61,13 @@ namespace ElneVik.Classes
         /// </summary>
         public static string GetCurrentUserID()
         {
-            if (Application.Current.Properties.ContainsKey("CurrentUserID"))
+            if (Application.Current.Properties.ContainsKey(Constants.CurrentUserID))
             {
-                return Application.Current.Properties["CurrentUserID"].ToString();
+                return Application.Current.Properties[Constants.CurrentUserID].ToString();
             }
 
             string newUserID = Guid.NewGuid().ToString();
-            Application.Current.Properties.Add("CurrentUserID", newUserID);
+            Application.Current.Properties.Add(Constants.CurrentUserID, newUserID);
 
             // The save runs on the thread pool and the caller blocks until it finishes. The
             // identifier is therefore stored before it is returned and used in events.

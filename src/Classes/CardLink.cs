@@ -24,7 +24,7 @@ namespace ElneVik.Classes
                 }
                 else
                 {
-                    return "RenrinoImgNews.png";
+                    return Constants.RenrinoImagePlaceHolder;
                 }
             }
             set {

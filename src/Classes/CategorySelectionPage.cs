@@ -43,7 +43,7 @@ namespace ElneVik.Classes
 
             Image logo = new Image()
             {
-                Source = "LogoApp_ClaimWhite.png",
+                Source = Constants.LogoClaimWhite,
                 WidthRequest = 250,
                 Margin = new Thickness(0, 25, 0, 25)
             };

@@ -234,13 +234,13 @@ namespace ElneVik.Classes
             {
                 // Categories and languages are joined with commas as given. Empty selections
                 // produce empty query values.
-                return string.Format("{0}{1}{2}?categories={3}&languages={4}", "https://feeds-service.example", "/api/v1", "/live", string.Join(",", selectedCategories), string.Join(",", selectedLanguages));
+                return string.Format("{0}{1}{2}?categories={3}&languages={4}", "https://feeds-service.example", Constants.APIUrl, Constants.LiveApiEndPoint, string.Join(",", selectedCategories), string.Join(",", selectedLanguages));
             }
             else
             {
                 // News requests carry lastDate set to ten days before now, in UTC with a "Z"
                 // suffix. Live requests carry no date bound.
-                return string.Format("{0}{1}{2}?categories={3}&languages={4}&lastDate={5}", "https://feeds-service.example", "/api/v1", "/feeds", string.Join(",", selectedCategories), string.Join(",", selectedLanguages), DateTime.UtcNow.AddDays(-10).ToString("yyyy-MM-ddTHH:mm:ssZ"));
+                return string.Format("{0}{1}{2}?categories={3}&languages={4}&lastDate={5}", "https://feeds-service.example", Constants.APIUrl, Constants.FeedsApiEndPoint, string.Join(",", selectedCategories), string.Join(",", selectedLanguages), DateTime.UtcNow.AddDays(-Constants.MaxDaysToRetrieve).ToString("yyyy-MM-ddTHH:mm:ssZ"));
             }
         }
 

@@ -36,25 +36,25 @@ namespace ElneVik.Classes
             {
                 // Absent key counts as not created; the stored value is assumed to be a bool, or
                 // the cast throws.
-                if (!Application.Current.Properties.ContainsKey("AreCategoriesCreated"))
+                if (!Application.Current.Properties.ContainsKey(Constants.AreCategoriesCreatedKey))
                 {
                     return false;
                 }
                 object value = false;
-                Application.Current.Properties.TryGetValue("AreCategoriesCreated", out value);
+                Application.Current.Properties.TryGetValue(Constants.AreCategoriesCreatedKey, out value);
                 return (bool)value;
             }
         }
 
         public static void SetCategories(bool areCreated)
         {
-            if (!Application.Current.Properties.ContainsKey("AreCategoriesCreated"))
+            if (!Application.Current.Properties.ContainsKey(Constants.AreCategoriesCreatedKey))
             {
-                Application.Current.Properties.Add("AreCategoriesCreated", areCreated);
+                Application.Current.Properties.Add(Constants.AreCategoriesCreatedKey, areCreated);
             }
             else
             {
-                Application.Current.Properties["AreCategoriesCreated"] = areCreated;
+                Application.Current.Properties[Constants.AreCategoriesCreatedKey] = areCreated;
             }
             // Task.Run then Wait runs the async save on a pool thread and blocks the caller until
             // it finishes; any save failure surfaces here.
@@ -69,12 +69,12 @@ namespace ElneVik.Classes
 
                 // With no stored list, a true value creates the key holding just this category; a
                 // false value stores nothing, so the key stays absent.
-                if (!Application.Current.Properties.ContainsKey("CategoriesSelected"))
+                if (!Application.Current.Properties.ContainsKey(Constants.CategoriesSelected))
                 {
                     categoriesType.Add(CategoryID);
                     if (value)
                     {
-                        Application.Current.Properties.Add("CategoriesSelected", String.Join(";", categoriesType.Select(x => x.ToString())));
+                        Application.Current.Properties.Add(Constants.CategoriesSelected, String.Join(";", categoriesType.Select(x => x.ToString())));
 
                         Task.Run(() => Application.Current.SavePropertiesAsync()).Wait();
                         Analytics.SaveAnalyticsUserProperties();
@@ -100,7 +100,7 @@ namespace ElneVik.Classes
 
                     // The whole list is written back even when nothing changed, so the save and
                     // the analytics call always run in this branch.
-                    Application.Current.Properties["CategoriesSelected"] = String.Join(";", categoriesType.Select(x => x.ToString()));
+                    Application.Current.Properties[Constants.CategoriesSelected] = String.Join(";", categoriesType.Select(x => x.ToString()));
                     Task.Run(() => Application.Current.SavePropertiesAsync()).Wait();
                     Analytics.SaveAnalyticsUserProperties();
                 }
@@ -118,7 +118,7 @@ namespace ElneVik.Classes
         {
             try
             {
-                if (!Application.Current.Properties.ContainsKey("CategoriesSelected"))
+                if (!Application.Current.Properties.ContainsKey(Constants.CategoriesSelected))
                 {
                     return false;
                 }
@@ -143,7 +143,7 @@ namespace ElneVik.Classes
         {
             try
             {
-                if (!Application.Current.Properties.ContainsKey("LastTimeUpdated"))
+                if (!Application.Current.Properties.ContainsKey(Constants.LastTimeUpdated))
                 {
                     // MinValue stands for "never updated", so any elapsed-time check against it
                     // reads as a very long gap.
@@ -151,7 +151,7 @@ namespace ElneVik.Classes
                 }
 
                 object d;
-                Application.Current.Properties.TryGetValue("LastTimeUpdated", out d);
+                Application.Current.Properties.TryGetValue(Constants.LastTimeUpdated, out d);
                 return (DateTime)d;
             }
             catch
@@ -168,13 +168,13 @@ namespace ElneVik.Classes
         {
             try
             {
-                if (!Application.Current.Properties.ContainsKey("LastTimeUpdated"))
+                if (!Application.Current.Properties.ContainsKey(Constants.LastTimeUpdated))
                 {
-                    Application.Current.Properties.Add("LastTimeUpdated", lastTimeUpdated);
+                    Application.Current.Properties.Add(Constants.LastTimeUpdated, lastTimeUpdated);
                 }
                 else
                 {
-                    Application.Current.Properties["LastTimeUpdated"] = lastTimeUpdated;
+                    Application.Current.Properties[Constants.LastTimeUpdated] = lastTimeUpdated;
                 }
                 Task.Run(() => Application.Current.SavePropertiesAsync()).Wait();
             }
@@ -192,13 +192,13 @@ namespace ElneVik.Classes
         {
             try
             {
-                if (!Application.Current.Properties.ContainsKey("LastTimeAccessed"))
+                if (!Application.Current.Properties.ContainsKey(Constants.LastTimeAccessed))
                 {
                     return DateTime.MinValue;
                 }
 
                 object d;
-                Application.Current.Properties.TryGetValue("LastTimeAccessed", out d);
+                Application.Current.Properties.TryGetValue(Constants.LastTimeAccessed, out d);
                 return (DateTime)d;
             }
             catch
@@ -215,13 +215,13 @@ namespace ElneVik.Classes
         {
             try
             {
-                if (!Application.Current.Properties.ContainsKey("LastTimeAccessed"))
+                if (!Application.Current.Properties.ContainsKey(Constants.LastTimeAccessed))
                 {
-                    Application.Current.Properties.Add("LastTimeAccessed", lastTimeAccessed);
+                    Application.Current.Properties.Add(Constants.LastTimeAccessed, lastTimeAccessed);
                 }
                 else
                 {
-                    Application.Current.Properties["LastTimeAccessed"] = lastTimeAccessed;
+                    Application.Current.Properties[Constants.LastTimeAccessed] = lastTimeAccessed;
                 }
                 Task.Run(() => Application.Current.SavePropertiesAsync()).Wait();
             }
@@ -239,9 +239,9 @@ namespace ElneVik.Classes
             // Saves even when the key was already absent.
             try
             {
-                if (Application.Current.Properties.ContainsKey("LastTimeUpdated"))
+                if (Application.Current.Properties.ContainsKey(Constants.LastTimeUpdated))
                 {
-                    Application.Current.Properties.Remove("LastTimeUpdated");
+                    Application.Current.Properties.Remove(Constants.LastTimeUpdated);
                 }
                 Task.Run(() => Application.Current.SavePropertiesAsync()).Wait();
             }
@@ -260,16 +260,16 @@ namespace ElneVik.Classes
             {
                 int width = 0;
                 int height = 0;
-                if (Application.Current.Properties.ContainsKey("Width"))
+                if (Application.Current.Properties.ContainsKey(Constants.Width))
                 {
                     object widthObj;
-                    Application.Current.Properties.TryGetValue("Width", out widthObj);
+                    Application.Current.Properties.TryGetValue(Constants.Width, out widthObj);
                     width = (int)widthObj;
                 }
-                if (Application.Current.Properties.ContainsKey("Height"))
+                if (Application.Current.Properties.ContainsKey(Constants.Height))
                 {
                     object heightObj;
-                    Application.Current.Properties.TryGetValue("Height", out heightObj);
+                    Application.Current.Properties.TryGetValue(Constants.Height, out heightObj);
                     height = (int)heightObj;
                 }
                 return new KeyValuePair<int, int>(width, height);
@@ -347,21 +347,21 @@ namespace ElneVik.Classes
         {
             try
             {
-                if (!Application.Current.Properties.ContainsKey("Height"))
+                if (!Application.Current.Properties.ContainsKey(Constants.Height))
                 {
-                    Application.Current.Properties.Add("Height", height);
+                    Application.Current.Properties.Add(Constants.Height, height);
                 }
                 else
                 {
-                    Application.Current.Properties["Height"] = height;
+                    Application.Current.Properties[Constants.Height] = height;
                 }
-                if (!Application.Current.Properties.ContainsKey("Width"))
+                if (!Application.Current.Properties.ContainsKey(Constants.Width))
                 {
-                    Application.Current.Properties.Add("Width", width);
+                    Application.Current.Properties.Add(Constants.Width, width);
                 }
                 else
                 {
-                    Application.Current.Properties["Width"] = width;
+                    Application.Current.Properties[Constants.Width] = width;
                 }
                 Task.Run(() => Application.Current.SavePropertiesAsync()).Wait();
             }
@@ -379,10 +379,10 @@ namespace ElneVik.Classes
             try
             {
                 int value = -1;
-                if (Application.Current.Properties.ContainsKey("Rated"))
+                if (Application.Current.Properties.ContainsKey(Constants.Rated))
                 {
                     object valueObj;
-                    Application.Current.Properties.TryGetValue("Rated", out valueObj);
+                    Application.Current.Properties.TryGetValue(Constants.Rated, out valueObj);
                     return (int)valueObj;
                 }
                 return value;
@@ -397,13 +397,13 @@ namespace ElneVik.Classes
         {
             try
             {
-                if (!Application.Current.Properties.ContainsKey("Rated"))
+                if (!Application.Current.Properties.ContainsKey(Constants.Rated))
                 {
-                    Application.Current.Properties.Add("Rated", value);
+                    Application.Current.Properties.Add(Constants.Rated, value);
                 }
                 else
                 {
-                    Application.Current.Properties["Rated"] = value;
+                    Application.Current.Properties[Constants.Rated] = value;
                 }
                 Task.Run(() => Application.Current.SavePropertiesAsync()).Wait();
             }
@@ -417,13 +417,13 @@ namespace ElneVik.Classes
         {
             try
             {
-                if (!Application.Current.Properties.ContainsKey("RatedTime"))
+                if (!Application.Current.Properties.ContainsKey(Constants.RatedTime))
                 {
                     return DateTime.MinValue;
                 }
 
                 object d;
-                Application.Current.Properties.TryGetValue("RatedTime", out d);
+                Application.Current.Properties.TryGetValue(Constants.RatedTime, out d);
                 return (DateTime)d;
             }
             catch
@@ -436,13 +436,13 @@ namespace ElneVik.Classes
         {
             try
             {
-                if (!Application.Current.Properties.ContainsKey("RatedTime"))
+                if (!Application.Current.Properties.ContainsKey(Constants.RatedTime))
                 {
-                    Application.Current.Properties.Add("RatedTime", value);
+                    Application.Current.Properties.Add(Constants.RatedTime, value);
                 }
                 else
                 {
-                    Application.Current.Properties["RatedTime"] = value;
+                    Application.Current.Properties[Constants.RatedTime] = value;
                 }
                 Task.Run(() => Application.Current.SavePropertiesAsync()).Wait();
             }
@@ -458,10 +458,10 @@ namespace ElneVik.Classes
             {
                 List<Categories.CategoryTypes> categoryIDs = new List<Categories.CategoryTypes>();
 
-                if (Application.Current.Properties.ContainsKey("CategoriesSelected"))
+                if (Application.Current.Properties.ContainsKey(Constants.CategoriesSelected))
                 {
                     object d;
-                    Application.Current.Properties.TryGetValue("CategoriesSelected", out d);
+                    Application.Current.Properties.TryGetValue(Constants.CategoriesSelected, out d);
 
                     // A stored empty string gives an empty list rather than a list holding one
                     // unparsable entry.

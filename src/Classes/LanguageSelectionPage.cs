@@ -54,7 +54,7 @@ namespace ElneVik.Classes
 
                     new Image
                     {
-                        Source="LogoApp_ClaimWhite.png",
+                        Source=Constants.LogoClaimWhite,
                         WidthRequest=250,
                         Margin=new Thickness(0,25,0,25)
                     }

@@ -29,10 +29,10 @@ namespace ElneVik.Classes
             {
                 List<string> languageIDs = new List<string>();
 
-                if (Application.Current.Properties.ContainsKey("LanguagesSelected"))
+                if (Application.Current.Properties.ContainsKey(Constants.LanguagesSelected))
                 {
                     object d;
-                    Application.Current.Properties.TryGetValue("LanguagesSelected", out d);
+                    Application.Current.Properties.TryGetValue(Constants.LanguagesSelected, out d);
 
                     if (!string.IsNullOrEmpty(d.ToString()))
                     {
@@ -57,12 +57,12 @@ namespace ElneVik.Classes
 
                 // With no stored list, a false value leaves the key absent, so nothing is saved or
                 // reported.
-                if (!Application.Current.Properties.ContainsKey("LanguagesSelected"))
+                if (!Application.Current.Properties.ContainsKey(Constants.LanguagesSelected))
                 {
                     languageIDs.Add(LanguageId);
                     if (value)
                     {
-                        Application.Current.Properties.Add("LanguagesSelected", string.Join(";", languageIDs));
+                        Application.Current.Properties.Add(Constants.LanguagesSelected, string.Join(";", languageIDs));
                         Task.Run(() => Application.Current.SavePropertiesAsync()).Wait();
                         Analytics.SaveAnalyticsUserProperties();
                     }
@@ -70,7 +70,7 @@ namespace ElneVik.Classes
                 else
                 {
                     object d;
-                    Application.Current.Properties.TryGetValue("LanguagesSelected", out d);
+                    Application.Current.Properties.TryGetValue(Constants.LanguagesSelected, out d);
 
                     if (!string.IsNullOrEmpty(d.ToString()))
                     {
@@ -100,7 +100,7 @@ namespace ElneVik.Classes
 
                     // Join of an empty list stores "", which the readers treat as no languages
                     // selected.
-                    Application.Current.Properties["LanguagesSelected"] = string.Join(";", languageIDs);
+                    Application.Current.Properties[Constants.LanguagesSelected] = string.Join(";", languageIDs);
                     Task.Run(() => Application.Current.SavePropertiesAsync()).Wait();
                     Analytics.SaveAnalyticsUserProperties();
                 }
@@ -115,13 +115,13 @@ namespace ElneVik.Classes
         {
             try
             {
-                if (!Application.Current.Properties.ContainsKey("LanguagesSelected"))
+                if (!Application.Current.Properties.ContainsKey(Constants.LanguagesSelected))
                 {
                     return false;
                 }
 
                 object d;
-                Application.Current.Properties.TryGetValue("LanguagesSelected", out d);
+                Application.Current.Properties.TryGetValue(Constants.LanguagesSelected, out d);
 
                 if (!string.IsNullOrEmpty(d.ToString()))
                 {
@@ -151,10 +151,10 @@ namespace ElneVik.Classes
                 //When user doesn't select any language, just select English by default
                 string language = "en";
 
-                if (Application.Current.Properties.ContainsKey("AppLanguagesSelected"))
+                if (Application.Current.Properties.ContainsKey(Constants.AppLanguagesSelected))
                 {
                     object d;
-                    Application.Current.Properties.TryGetValue("AppLanguagesSelected", out d);
+                    Application.Current.Properties.TryGetValue(Constants.AppLanguagesSelected, out d);
 
                     // A stored empty string also falls back to "en".
                     if (!string.IsNullOrEmpty(d.ToString()))
@@ -178,15 +178,15 @@ namespace ElneVik.Classes
         {
             try
             {
-                if (!Application.Current.Properties.ContainsKey("AppLanguagesSelected"))
+                if (!Application.Current.Properties.ContainsKey(Constants.AppLanguagesSelected))
                 {
-                    Application.Current.Properties.Add("AppLanguagesSelected", languageTwoLetterCode);
+                    Application.Current.Properties.Add(Constants.AppLanguagesSelected, languageTwoLetterCode);
                     Task.Run(() => Application.Current.SavePropertiesAsync()).Wait();
                     Analytics.SaveAnalyticsUserProperties();
                 }
                 else
                 {
-                    Application.Current.Properties["AppLanguagesSelected"] = languageTwoLetterCode;
+                    Application.Current.Properties[Constants.AppLanguagesSelected] = languageTwoLetterCode;
                     Task.Run(() => Application.Current.SavePropertiesAsync()).Wait();
                     Analytics.SaveAnalyticsUserProperties();
                 }

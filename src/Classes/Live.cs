@@ -94,7 +94,7 @@ namespace ElneVik.Classes
                     new RowDefinition(){ Height= (GridLength)5 },
                 },
                     BackgroundColor = Color.FromHex("#444444"),
-                    HeightRequest = 75
+                    HeightRequest = Live.FeedHeight
 
                 };
 
@@ -234,8 +234,8 @@ namespace ElneVik.Classes
             CachedImage feedImage = new CachedImage()
             {
                 VerticalOptions = LayoutOptions.Center,
-                LoadingPlaceholder = "RenrinoImgNews.png",
-                ErrorPlaceholder = "RenrinoImgNews.png",
+                LoadingPlaceholder = Constants.RenrinoImagePlaceHolder,
+                ErrorPlaceholder = Constants.RenrinoImagePlaceHolder,
                 Aspect = Aspect.AspectFit
             };
             feedImage.SetBinding(CachedImage.SourceProperty, "ImageURL");

@@ -23,14 +23,14 @@ namespace ElneVik.Classes
                     BackgroundColor = Color.Black,
                     Padding = 0,
                     Margin = 0,
-                    HeightRequest = 250,
+                    HeightRequest = Feed.FeedHeight,
                     RowDefinitions = new RowDefinitionCollection { new RowDefinition { Height = GridLength.Auto } },
                 };
                 var gridImage = new Grid
                 {
                     Padding = 0,
                     Margin = 0,
-                    HeightRequest = 250,
+                    HeightRequest = Feed.FeedHeight,
                     ColumnDefinitions = new ColumnDefinitionCollection { new ColumnDefinition { Width = GridLength.Star } },
                 };
 
@@ -310,8 +310,8 @@ namespace ElneVik.Classes
             var cachedImage = new FFImageLoading.Forms.CachedImage
             {
                 Aspect = Aspect.AspectFill,
-                LoadingPlaceholder = "RenrinoImgNews.png",
-                ErrorPlaceholder = "RenrinoImgNews.png",
+                LoadingPlaceholder = Constants.RenrinoImagePlaceHolder,
+                ErrorPlaceholder = Constants.RenrinoImagePlaceHolder,
                 CacheDuration = new TimeSpan(10, 1, 1, 1),
                 FadeAnimationForCachedImages = true,
                 DownsampleToViewSize = true

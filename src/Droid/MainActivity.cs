@@ -257,7 +257,7 @@ namespace ElneVik.Droid
                 return;
             }
 
-            var channel = new NotificationChannel("renrino_channel", "Renrino Notifications", NotificationImportance.Default)
+            var channel = new NotificationChannel(Classes.Constants.CHANNEL_ID, "Renrino Notifications", NotificationImportance.Default)
             {
                 Description = "Renrino notification channel"
             };

@@ -364,8 +364,8 @@ namespace ElneVik.Templates
                                     break;
                             }
                             this.Title = "Scores";
-                            feedsListView.MinimumHeightRequest = 75;
-                            feedsListView.ItemSize = 75;
+                            feedsListView.MinimumHeightRequest = Live.FeedHeight;
+                            feedsListView.ItemSize = Live.FeedHeight;
 
                             pullToRefresh.IsEnabled = true;
                             pullToRefresh.Refreshing += OnRefreshLive;
@@ -419,17 +419,17 @@ namespace ElneVik.Templates
                 {
                     case nameof(Live):
                         {
-                            e.ItemSize = 75;
+                            e.ItemSize = Live.FeedHeight;
                             break;
                         }
                     case nameof(AdvertisingPost):
                         {
-                            e.ItemSize = 250;
+                            e.ItemSize = Advertising.FeedHeight;
                             break;
                         }
                     case nameof(Feed):
                         {
-                            e.ItemSize = 250;
+                            e.ItemSize = Feed.FeedHeight;
                             break;
                         }
                     case nameof(GroupResult):
@@ -439,7 +439,7 @@ namespace ElneVik.Templates
                         }
                     default:
                         {
-                            e.ItemSize = 250;
+                            e.ItemSize = Feed.FeedHeight;
                             break;
                         }
                 }
@@ -448,7 +448,7 @@ namespace ElneVik.Templates
             catch (Exception ex)
             {
                 Logging.WriteExceptionLogging(ex);
-                e.ItemSize = 250;
+                e.ItemSize = Feed.FeedHeight;
                 e.Handled = true;
             }
         }
@@ -1236,7 +1236,7 @@ namespace ElneVik.Templates
                 // A full-screen ad is shown only on the AllItems page, at most once every five
                 // minutes across instances because LastTimeShownPopup is static state, and only
                 // with a non-empty URL and some network access.
-                if (this.PageMode == NewsPageMode.AllItems && Advertising.LastTimeShownPopup < DateTime.Now.AddMinutes(-5))
+                if (this.PageMode == NewsPageMode.AllItems && Advertising.LastTimeShownPopup < DateTime.Now.AddMinutes(-Constants.PopupMinimumMinutes))
                 {
                     if (!string.IsNullOrEmpty(Url) && Connectivity.NetworkAccess != NetworkAccess.None)
                     {

@@ -42,9 +42,9 @@ namespace ElneVik.Droid.Helpers
                         intent.AddFlags(ActivityFlags.ClearTop);
                         var pendingIntent = PendingIntent.GetActivity(this, 0, intent, PendingIntentFlags.OneShot);
 
-                        // On Android 8 and later, "renrino_channel" must already exist or nothing
+                        // On Android 8 and later, the CHANNEL_ID channel must already exist or nothing
                         // is displayed.
-                        var notificationBuilder = new AndroidX.Core.App.NotificationCompat.Builder(this, "renrino_channel")
+                        var notificationBuilder = new AndroidX.Core.App.NotificationCompat.Builder(this, Constants.CHANNEL_ID)
                                       .SetContentTitle("Renrino")
                                       .SetSmallIcon(Resource.Drawable.icon)
                                       .SetContentText(string.Format("{0} new Article(s)", newsFetched))
@@ -84,7 +84,7 @@ namespace ElneVik.Droid.Helpers
                         // Without a link, OneShot lets the pending intent fire only once.
                         pendingIntent = PendingIntent.GetActivity(this, 0, intent, PendingIntentFlags.OneShot);
                     }
-                    using (var notificationBuilder = new AndroidX.Core.App.NotificationCompat.Builder(this, "renrino_channel")
+                    using (var notificationBuilder = new AndroidX.Core.App.NotificationCompat.Builder(this, Constants.CHANNEL_ID)
                                   .SetContentTitle("Renrino")
                                   .SetSmallIcon(Resource.Drawable.icon)
                                   .SetContentText(messageBody)
