@@ -12,7 +12,7 @@ namespace ElneVik.Classes
         {
             try
             {
-                NativeCell ftcCell = new NativeCell();
+                NativeCell nativeCell = new NativeCell();
 
                 Grid gridMain = new Grid()
                 {
@@ -77,9 +77,9 @@ namespace ElneVik.Classes
                 gridImage.Children.Add(gridCard, 0, 0);
                 gridMain.Children.Add(gridImage);
 
-                ftcCell.View = new ContentView { Content = gridMain };
+                nativeCell.View = new ContentView { Content = gridMain };
 
-                return ftcCell;
+                return nativeCell;
             }
             catch
             {
@@ -103,7 +103,7 @@ namespace ElneVik.Classes
 
         private static void AddTitleAndCategoryLabel(Grid gridCardContent)
         {
-            var lSponsored = new Label
+            var labelSponsored = new Label
             {
                 Text = "Sponsored",
                 FontFamily = Device.RuntimePlatform == Device.iOS ? "Montserrat-Regular" : "Montserrat-Regular.ttf#Montserrat-Regular",
@@ -114,7 +114,7 @@ namespace ElneVik.Classes
             };
 
             // With no position given, the label lands in row 0, column 0.
-            gridCardContent.Children.Add(lSponsored);
+            gridCardContent.Children.Add(labelSponsored);
 
             var labelTitle = new Label
             {

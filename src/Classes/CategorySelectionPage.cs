@@ -115,10 +115,6 @@ namespace ElneVik.Classes
                 footerLayout.Children.Add(goBack);
             }
 
-            var template = new DataTemplate(() =>
-            {
-                return new ViewCell { View = footerLayout };
-            });
             return footerLayout;
         }
 
@@ -190,7 +186,7 @@ namespace ElneVik.Classes
         /// Returns the check items whose switches are on, in list order. The result is an empty
         /// list when none are selected.
         /// </summary>
-        public List<CategoryCheckItem> GetSelection() => WrappedItems.Where(item => item.IsSelected).Select(wrappedItem => (wrappedItem).Item).ToList();
+        public List<CategoryCheckItem> GetSelection() => WrappedItems.Where(item => item.IsSelected).Select(wrappedItem => wrappedItem.Item).ToList();
 
 
         /// <summary>
@@ -239,11 +235,11 @@ namespace ElneVik.Classes
                 switcher.SetBinding(Switch.IsToggledProperty, "IsSelected");
 
 
-                RelativeLayout l = new RelativeLayout();
+                RelativeLayout layout = new RelativeLayout();
 
 
                 // The label starts 20 from the left and leaves 60 on the right for the switch.
-                l.Children.Add(
+                layout.Children.Add(
                     itemLabel,
                     Constraint.Constant(20),
                     Constraint.Constant(12),
@@ -252,7 +248,7 @@ namespace ElneVik.Classes
 
                 // The switch is 50 wide and placed 70 from the right edge. That leaves a 20 margin
                 // and does not overlap the label area.
-                l.Children.Add(
+                layout.Children.Add(
                     switcher,
                     Constraint.RelativeToParent((p) => { return p.Width - 70; }),
                     Constraint.Constant(5),
@@ -261,7 +257,7 @@ namespace ElneVik.Classes
 
 
 
-                View = l;
+                View = layout;
 
 
             }

@@ -109,36 +109,36 @@ namespace ElneVik.Classes
         {
             // Table names are taken from the C# type name, so this only finds tables that use the
             // default SQLite-net mapping.
-            var connection = db.GetTableInfoAsync(typeof(T).Name).Result;
+            var columns = db.GetTableInfoAsync(typeof(T).Name).Result;
 
-            if (!connection.Any(x => x.Name == columnName))
+            if (!columns.Any(x => x.Name == columnName))
             {
                 // Any type not listed below falls back to TEXT. For example, a DateTime column
                 // would be added as TEXT.
-                var obtainType = "TEXT";
+                var columnType = "TEXT";
                 if (type == typeof(bool))
                 {
-                    obtainType = "INTEGER";
+                    columnType = "INTEGER";
                 }
 
                 if (type == typeof(bool))
                 {
-                    obtainType = "INTEGER";
+                    columnType = "INTEGER";
                 }
 
                 if (type == typeof(int))
                 {
-                    obtainType = "INTEGER";
+                    columnType = "INTEGER";
                 }
 
                 if (type == typeof(double))
                 {
-                    obtainType = "REAL";
+                    columnType = "REAL";
                 }
                 // The table and column names are built into the SQL text because ALTER TABLE
                 // cannot take them as parameters.
                 string query = $"ALTER TABLE {typeof(T).Name} "
-                                    + $"ADD COLUMN {columnName} {obtainType};";
+                                    + $"ADD COLUMN {columnName} {columnType};";
                 var cmd = db.GetConnection().CreateCommand(query);
                 cmd.ExecuteNonQuery();
             }
@@ -177,8 +177,6 @@ namespace ElneVik.Classes
         {
             try
             {
-                var result = new List<Task>();
-
                 //Check feeds
                 List<Feed> feeds2Send = feeds.Distinct(new FeedComparerById()).Where(feed => !string.IsNullOrEmpty(feed.Title)
                                                                                              && !string.IsNullOrEmpty(feed.Link)
@@ -196,9 +194,6 @@ namespace ElneVik.Classes
         {
             try
             {
-                // toDate is computed but not used below.
-                var toDate = DateTime.Now.AddDays(-2);
-
                 // Only rows that currently have IsNew set are loaded and rewritten. With none,
                 // UpdateAllAsync receives an empty list.
                 var feedsNew = db.Table<Feed>().Where(s => s.IsNew == true).ToListAsync().Result;
@@ -217,8 +212,6 @@ namespace ElneVik.Classes
         {
             try
             {
-                var result = new List<Task>();
-
                 //Check feeds
                 List<Feed> feeds2Send = feeds.Distinct(new FeedComparerById()).Where(feed => !string.IsNullOrEmpty(feed.Title)
                                                                                              && !string.IsNullOrEmpty(feed.Link)
@@ -302,12 +295,12 @@ namespace ElneVik.Classes
                             existsFeed.Result.Favourite = data.Favourite;
                             existsFeed.Result.IsNew = data.IsNew;
                         }
-                        Task<int> task2 = db.UpdateAsync(existsFeed.Result);
+                        Task<int> updateTask = db.UpdateAsync(existsFeed.Result);
                         try
                         {
                             // A failed update is only logged. The stored object is still returned
                             // as if it had been saved.
-                            task2.Wait();
+                            updateTask.Wait();
                         }
                         catch (Exception ex)
                         {
@@ -337,10 +330,10 @@ namespace ElneVik.Classes
                             existsFeed.Result.Favourite = data.Favourite;
                             existsFeed.Result.IsNew = data.IsNew;
                         }
-                        Task<int> task2 = db.UpdateAsync(existsFeed.Result);
+                        Task<int> updateTask = db.UpdateAsync(existsFeed.Result);
                         try
                         {
-                            task2.Wait();
+                            updateTask.Wait();
                         }
                         catch (Exception ex)
                         {

@@ -59,7 +59,7 @@ namespace ElneVik.Classes
                     // days ago. For example, on the 20th an event ending on the 5th is dropped,
                     // and one ending on the 6th is kept.
                     var resultLives = lives.Where(x => x.PublicationDate.Date <= DateTime.Today.AddDays(1) && x.EndDate.Date > DateTime.Today.Date.AddDays(-15)).ToList();
-                    AddItemsToThis(resultLives.ToList());
+                    AddItemsToThis(resultLives);
                 }
 
                 _suppressNotification = false;
@@ -353,10 +353,10 @@ namespace ElneVik.Classes
                                                 OnFeedRetrieval?.Invoke(lastUpdated);
                                         }
                                     }
-                                    catch (Exception ijex)
+                                    catch (Exception pageEx)
                                     {
                                         System.Diagnostics.Debug.WriteLine("EXCEPTION");
-                                        Logging.WriteExceptionLogging(ijex);
+                                        Logging.WriteExceptionLogging(pageEx);
                                     }
                                 }
                                 catch (Exception ex)
@@ -401,7 +401,7 @@ namespace ElneVik.Classes
                         // Source names are upper-cased, so the duplicate check in AddRange
                         // compares them in that form.
                         newFeed.SourceName = WebUtility.HtmlDecode(item["source"].Value<string>()).ToUpper();
-                        newFeed.IsFirstTime = isFirstTime ? true : false;
+                        newFeed.IsFirstTime = isFirstTime;
                         newFeed.IsNew = true;
 
                         if (item["external_image"] != null)
@@ -452,8 +452,8 @@ namespace ElneVik.Classes
                     newFeed.SourceName = WebUtility.HtmlDecode(item["source"].Value<string>()).ToUpper();
                     
                     newFeed.IsNew = true;
-                    newFeed.IsFirstTime = isFirstTime ? true : false;
-                    newFeed.Location = item["location"] == null ? newFeed.Location = "" : item["location"].Value<string>();
+                    newFeed.IsFirstTime = isFirstTime;
+                    newFeed.Location = item["location"] == null ? "" : item["location"].Value<string>();
                     // With no endDate, an event is treated as ending on its publication date. That
                     // value is already local, and converting it again leaves it unchanged.
                     newFeed.EndDate = (item["endDate"] != null) ? item["endDate"].Value<DateTime>() : newFeed.PublicationDate;

@@ -107,7 +107,7 @@ namespace ElneVik.Classes
             // SetContinueButtonStatus reaches the button placed in the footer.
             ContinueButton = GetContinueButton();
 
-            var cstackLayout = new StackLayout
+            var footerLayout = new StackLayout
             {
                 HeightRequest = 150,
                 Children =
@@ -121,10 +121,10 @@ namespace ElneVik.Classes
             if (Device.RuntimePlatform != "Android")
             {
                 var goBackLabel = GetGoBackLabel();
-                cstackLayout.Children.Add(goBackLabel);
+                footerLayout.Children.Add(goBackLabel);
             }
 
-            return cstackLayout;
+            return footerLayout;
 
         }
         private Button GetContinueButton()

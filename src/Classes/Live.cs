@@ -50,17 +50,17 @@ namespace ElneVik.Classes
         {
             get
             {
-                string _status = "";
+                string status = "";
                 if (this.PublicationDate.Date > DateTime.Today.Date)
                 {
-                    _status = "Upcoming";
+                    status = "Upcoming";
                 }
                 else if ((this.EndDate.Date >= DateTime.Today.AddDays(-1).Date))
                 {
-                    _status = "Current";
+                    status = "Current";
                 }
 
-                return _status;
+                return status;
             }
         }
 
@@ -90,8 +90,8 @@ namespace ElneVik.Classes
                 Grid gridFullContent = new Grid()
                 {
                     RowDefinitions = new RowDefinitionCollection() {
-                    new RowDefinition(){ Height = (GridLength)74},
-                    new RowDefinition(){ Height= (GridLength)5 },
+                    new RowDefinition(){ Height = 74},
+                    new RowDefinition(){ Height= 5 },
                 },
                     BackgroundColor = Color.FromHex("#444444"),
                     HeightRequest = Live.FeedHeight
@@ -111,13 +111,13 @@ namespace ElneVik.Classes
 
                 };
                 gridCardContent.RowDefinitions = new RowDefinitionCollection() {
-                    new RowDefinition(){ Height = (GridLength)74},
+                    new RowDefinition(){ Height = 74},
                 };
 
                 // Column 0 is the fixed 50-unit image column, column 1 takes the remaining width
                 // for text.
                 gridCardContent.ColumnDefinitions = new ColumnDefinitionCollection() {
-                    new ColumnDefinition(){ Width = (GridLength)50 },
+                    new ColumnDefinition(){ Width = 50 },
                     new ColumnDefinition()
                 };
                 #region Live Image
@@ -397,10 +397,10 @@ namespace ElneVik.Classes
         {
             // Only the exact strings produced by Live.Status get colours; anything else, including
             // empty, is black.
-            var x = (string)value;
-            if(x != null)
+            var status = (string)value;
+            if(status != null)
             {
-                switch (x)
+                switch (status)
                 {
                     case "Upcoming":
                         return Color.FromHex("ff5600");
@@ -423,14 +423,14 @@ namespace ElneVik.Classes
         {
             // Reverse mapping compares exact colours; any unmatched colour, including black, gives
             // an empty status.
-            var x = (Color)value;
+            var color = (Color)value;
 
-            if (x == Color.FromHex("ff5600"))
+            if (color == Color.FromHex("ff5600"))
             {
                 return "Upcoming";
             }
 
-            if (x == Constants.RenriNoColor)
+            if (color == Constants.RenriNoColor)
             {
                 return "Current";
             }

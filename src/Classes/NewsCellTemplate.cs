@@ -179,7 +179,7 @@ namespace ElneVik.Classes
 
         static void AddFeedIcon(Grid gridIcons)
         {
-            var imageBell = new Image
+            var imageFeed = new Image
             {
                 Source = "ic_rss_feed_white_48dp.png",
                 HorizontalOptions = LayoutOptions.Start,
@@ -192,9 +192,9 @@ namespace ElneVik.Classes
                 Value = true
             };
             dataTriggerRead.Setters.Add(new Setter { Property = Image.SourceProperty, Value = "ic_rss_feed_grey_48dp.png" });
-            imageBell.Triggers.Add(dataTriggerRead);
+            imageFeed.Triggers.Add(dataTriggerRead);
 
-            gridIcons.Children.Add(imageBell, 0, 0);
+            gridIcons.Children.Add(imageFeed, 0, 0);
         }
 
         /// <summary>
@@ -347,8 +347,8 @@ namespace ElneVik.Classes
         /// </summary>
         static void ShareMenuItem_Clicked(object sender, EventArgs e)
         {
-            var mi = ((MenuItem)sender);
-            var feed = (Feed)mi.CommandParameter;
+            var menuItem = (MenuItem)sender;
+            var feed = (Feed)menuItem.CommandParameter;
 
             Helpers.ShareContent(feed.Title, feed.Link);
 
@@ -361,8 +361,8 @@ namespace ElneVik.Classes
         /// </summary>
         static void MarkAsFavouriteMenuItem_Clicked(object sender, EventArgs e)
         {
-            var mi = ((MenuItem)sender);
-            var feed = (Feed)mi.CommandParameter;
+            var menuItem = (MenuItem)sender;
+            var feed = (Feed)menuItem.CommandParameter;
             feed.FavouriteToggle();
 
             Analytics.LogFavouriteToggle(feed);

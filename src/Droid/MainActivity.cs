@@ -93,9 +93,9 @@ namespace ElneVik.Droid
         {
             if (intent.Action == "Notification" && intent.HasExtra("Url"))
             {
-                Uri ur = new Uri(intent.Extras.GetString("Url"));
+                Uri uri = new Uri(intent.Extras.GetString("Url"));
 
-                Xamarin.Forms.Application.Current.MainPage = new NavigationDetail(ur, true, false)
+                Xamarin.Forms.Application.Current.MainPage = new NavigationDetail(uri, true, false)
                 {
                     FromNotification = true
                 };

@@ -139,12 +139,12 @@ namespace ElneVik.Templates {
             }
             if(ShowAdvertisingBlock) {
                 // Only ads whose window strictly contains the current time are eligible.
-                var lst = DataSources.AdvertisingItems.Items.ModalNews.Where(x => x.StartDate < DateTime.Now && x.EndDate > DateTime.Now);
-                if (lst.Count() > 0) {
+                var eligibleAds = DataSources.AdvertisingItems.Items.ModalNews.Where(x => x.StartDate < DateTime.Now && x.EndDate > DateTime.Now);
+                if (eligibleAds.Count() > 0) {
                     // Picks one eligible ad at random; with 3 eligible ads, Next(0, 3) returns 0,
                     // 1 or 2.
-                    var ad = new Random().Next(0, lst.Count());
-                    var adItem = lst.ToList()[ad];
+                    var index = new Random().Next(0, eligibleAds.Count());
+                    var adItem = eligibleAds.ToList()[index];
                     TapGestureRecognizer advertisingGestureRecognizer = new TapGestureRecognizer();
                     // The handler reads the AssociatedAdvertising field when tapped, not adItem,
                     // so it opens whichever ad was assigned last.
@@ -222,12 +222,11 @@ namespace ElneVik.Templates {
             switch (Device.RuntimePlatform)
             {
                 case Device.Android:
-                    // new double() is 0, so the header, progress bar and web view stack with no
-                    // gaps.
-                    stckBase.Spacing = new double();
+                    // The header, progress bar and web view stack with no gaps.
+                    stckBase.Spacing = 0;
                     break;
                 case Device.iOS:
-                    stckBase.Spacing = new double();
+                    stckBase.Spacing = 0;
                     break;
                 case Device.WPF:
                     break;

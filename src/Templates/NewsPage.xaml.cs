@@ -196,7 +196,7 @@ namespace ElneVik.Templates
                         if (e.ItemData.GetType() == typeof(Feed))
                             currentIdx = DataSources.NewsFeed.IndexOf((Feed)e.ItemData);
                         if (e.ItemData.GetType() == typeof(Live))
-                            currentIdx = DataSources.LiveFeed.IndexOf((Feed)(Live)e.ItemData);
+                            currentIdx = DataSources.LiveFeed.IndexOf((Live)e.ItemData);
 
                         // The logo grows back only when scrolling returns to the first row from
                         // further down; a first appearance at index 0 leaves it alone.
@@ -226,7 +226,7 @@ namespace ElneVik.Templates
                         if (e.ItemData.GetType() == typeof(Feed) && this.PageMode == NewsPageMode.AllItems)
                             currentIdx = DataSources.NewsFeed.IndexOf((Feed)e.ItemData);
                         if (e.ItemData.GetType() == typeof(Live) && this.PageMode == NewsPageMode.Live)
-                            currentIdx = DataSources.LiveFeed.IndexOf((Feed)(Live)e.ItemData);
+                            currentIdx = DataSources.LiveFeed.IndexOf((Live)e.ItemData);
 
                         // IndexOf returns -1 for items missing from the source, so only the first
                         // row disappearing shrinks the logo.
@@ -525,9 +525,9 @@ namespace ElneVik.Templates
                         Live feed = (Live)e.ItemData;
                         if (!string.IsNullOrEmpty(feed.Link))
                         {
-                            // Live items are opened through the Feed-based detail page via a cast,
-                            // so Live must stay convertible to Feed.
-                            NavigationDetail detailPage = new NavigationDetail((Feed)feed, this);
+                            // Live items open in the Feed-based detail page, so Live must stay a
+                            // Feed.
+                            NavigationDetail detailPage = new NavigationDetail(feed, this);
 
                             detailPage.Disappearing += Detail_Disappearing;
                             detailPage.OnNavigationClosed += CloseModal;
@@ -637,7 +637,6 @@ namespace ElneVik.Templates
         {
             if (string.IsNullOrEmpty(searchBar.Text))
             {
-                var feedReader = new FeedReader();
                 feedsListView.ItemsSource = null;
                 searchChips.ItemsSource = null;
 
@@ -649,23 +648,22 @@ namespace ElneVik.Templates
                 if (searchBar.Text.Count() > 0)
                 {
                     // RemoveDiacritics lower-cases both sides, so the match also ignores case.
-                    string textToComparte = searchBar.Text.ToLower();
-                    var compareInfo = CultureInfo.InvariantCulture.CompareInfo;
+                    string textToCompare = searchBar.Text.ToLower();
 
                     // The type filter drops ads and other Feed subclasses from the news results.
-                    IEnumerable<Feed> result1 = DataSources.NewsFeed.Where((Feed x) => x.GetType() == typeof(Feed)).Where((Feed x) =>
-                       x.Title.RemoveDiacritics().Contains(textToComparte.RemoveDiacritics()) ||
-                       x.SourceName.RemoveDiacritics().Contains(textToComparte.RemoveDiacritics()));
+                    IEnumerable<Feed> newsResults = DataSources.NewsFeed.Where((Feed x) => x.GetType() == typeof(Feed)).Where((Feed x) =>
+                       x.Title.RemoveDiacritics().Contains(textToCompare.RemoveDiacritics()) ||
+                       x.SourceName.RemoveDiacritics().Contains(textToCompare.RemoveDiacritics()));
 
-                    IEnumerable<Feed> result2 = DataSources.LiveFeed.Where((Feed x) =>
-                       x.Title.RemoveDiacritics().Contains(textToComparte.RemoveDiacritics()) ||
-                       x.SourceName.RemoveDiacritics().Contains(textToComparte.RemoveDiacritics()));
+                    IEnumerable<Feed> liveResults = DataSources.LiveFeed.Where((Feed x) =>
+                       x.Title.RemoveDiacritics().Contains(textToCompare.RemoveDiacritics()) ||
+                       x.SourceName.RemoveDiacritics().Contains(textToCompare.RemoveDiacritics()));
 
                     List<Feed> listFeed = new List<Feed>();
-                    if (result2 != null)
-                        listFeed.AddRange(result2.OrderByDescending(x => x.PublicationDate));
-                    if (result1 != null)
-                        listFeed.AddRange(result1.OrderByDescending((Feed x) => x.PublicationDate));
+                    if (liveResults != null)
+                        listFeed.AddRange(liveResults.OrderByDescending(x => x.PublicationDate));
+                    if (newsResults != null)
+                        listFeed.AddRange(newsResults.OrderByDescending((Feed x) => x.PublicationDate));
 
                     // Assigning an empty list first forces the list view to rebuild before the
                     // real results are bound.
@@ -679,11 +677,11 @@ namespace ElneVik.Templates
                     feedsListView.DataSource.GroupDescriptors.Add(new Syncfusion.DataSource.GroupDescriptor()
                     {
                         PropertyName = "InnerType",
-                        KeySelector = (obj1) =>
+                        KeySelector = (item) =>
                         {
                             try
                             {
-                                if (obj1 is Live)
+                                if (item is Live)
                                     return "LIVE EVENTS";
                                 else
                                     return "NEWS";
@@ -798,9 +796,9 @@ namespace ElneVik.Templates
                     feedsListView.DataSource.GroupDescriptors.Add(new Syncfusion.DataSource.GroupDescriptor()
                     {
                         PropertyName = "InnerType",
-                        KeySelector = (obj1) =>
+                        KeySelector = (item) =>
                         {
-                            if (obj1 is Live)
+                            if (item is Live)
                                 return "LIVE EVENTS";
                             else
                                 return "NEWS";
@@ -878,7 +876,7 @@ namespace ElneVik.Templates
                 if (lastUpdated == DateTime.MinValue)
                 {
                     lastUpdateMessage =
-                        string.Format("Pull to refresh...");
+                        "Pull to refresh...";
                 }
                 else
                 {
@@ -1039,7 +1037,7 @@ namespace ElneVik.Templates
                 // instance the list actually displays.
                 Feed feed = (Feed)this.feedsListView.DataSource.Items[this.feedsListView.DataSource.Items.IndexOf(this.associatedFeedItem)];
                 feed.FavouriteToggle();
-                Feed f = new Feed();
+                Feed f;
 
                 // On the news and live pages the favourites collection is kept in step: added when
                 // newly favourited, removed when unfavourited.
@@ -1110,10 +1108,9 @@ namespace ElneVik.Templates
 
             popup.PopupView.PopupStyle.HeaderBackgroundColor = Color.Black;
 
-            Thickness padding = new Thickness();
             // The popup is padded by the iOS safe-area insets so its close header is not hidden
             // under the notch or status bar.
-            padding = Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page.SafeAreaInsets(this.On<Xamarin.Forms.PlatformConfiguration.iOS>());
+            Thickness padding = Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page.SafeAreaInsets(this.On<Xamarin.Forms.PlatformConfiguration.iOS>());
 
             popup.Padding = padding;
             popup.PopupView.ShowHeader = true;
@@ -1151,7 +1148,7 @@ namespace ElneVik.Templates
 
             // The template always returns the same layout instance, so every showing reuses one
             // WebView.
-            templateView = new DataTemplate(() => { return (View)layout; });
+            templateView = new DataTemplate(() => { return layout; });
             popup.PopupView.ContentTemplate = templateView;
         }
 

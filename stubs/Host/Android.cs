@@ -27,7 +27,7 @@ namespace Android.Runtime
 
 namespace Android.OS
 {
-    public enum BuildVersionCodes { O = 26, Q = 29 }
+    public enum BuildVersionCodes { JellyBean = 16, O = 26, Q = 29 }
 
     public static class Build
     {

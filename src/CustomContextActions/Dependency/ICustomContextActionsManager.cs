@@ -9,7 +9,7 @@ namespace CustomContextActions.Dependency
         /// Both setters default isForDestructive to false when callers omit it.
         /// </summary>
         void SetCustomBackgroundColor(Color color, bool isForDestructive = false);
-        void SetCustomView(View color, bool isForDestructive = false);
+        void SetCustomView(View view, bool isForDestructive = false);
     }
 
 }

@@ -28,7 +28,7 @@ namespace ElneVik.Droid.CustomRenderers
             view = (CustomSwitch)Element;
             // The starting track tint follows the current checked state, so the switch shows the
             // right colour before any toggle.
-            if ((int)Build.VERSION.SdkInt >= 16 && Control != null)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.JellyBean && Control != null)
             {
                 if (Control.Checked)
                 {

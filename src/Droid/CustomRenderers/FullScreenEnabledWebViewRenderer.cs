@@ -24,7 +24,6 @@ namespace ElneVik.Droid.CustomRenderers
 
             if (e.NewElement != null)
             {
-                var control = Element;
                 Control.Settings.AllowUniversalAccessFromFileURLs = false;
                 // Pinch zoom works through the built-in controls, while the on-screen zoom buttons
                 // stay hidden.
